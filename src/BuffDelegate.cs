@@ -1,0 +1,2 @@
+// Buff callback of a unit (Agent.OnBuff / Agent.OnBuffUI).
+public delegate void BuffDelegate(Agent target);

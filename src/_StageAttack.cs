@@ -1,0 +1,9 @@
+/// <summary>
+/// One monster of a wave: which one and its delay.
+/// </summary>
+public class _StageAttack
+{
+    public float fDelay;
+    public string strMonName;
+    public bool isLastAttackInThisWave;
+}

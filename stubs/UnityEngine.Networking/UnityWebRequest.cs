@@ -1,0 +1,65 @@
+// Stand-in for UnityEngine.Networking.UnityWebRequest, UnityWebRequestAsyncOperation and DownloadHandler
+// (Unity engine): a real HTTP GET (see Http); the obsolete Send()/isError forms the game calls are kept.
+using System;
+using System.Text;
+
+namespace UnityEngine.Networking
+{
+	public class DownloadHandler
+	{
+		internal Http m_http;
+		public byte[] data { get { return m_http == null ? null : m_http.m_bytes; } }
+		public string text { get { return m_http == null ? null : Encoding.UTF8.GetString(m_http.m_bytes); } }
+	}
+
+	public class UnityWebRequestAsyncOperation : AsyncOperation
+	{
+		public UnityWebRequest webRequest { get; internal set; }
+	}
+
+	public class UnityWebRequest : IDisposable
+	{
+		Http m_http;
+		UnityWebRequestAsyncOperation m_op;
+
+		public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
+
+		public string url { get; set; }
+		public string method { get; set; }
+		public DownloadHandler downloadHandler { get; set; }
+
+		public static UnityWebRequest Get(string uri)
+		{
+			UnityWebRequest r = new UnityWebRequest(uri, "GET");
+			r.downloadHandler = new DownloadHandler();
+			return r;
+		}
+
+		/// <summary>Starts the request; the operation is done on a later frame.</summary>
+		public UnityWebRequestAsyncOperation SendWebRequest()
+		{
+			if (m_op != null) return m_op;
+			m_op = new UnityWebRequestAsyncOperation();
+			m_op.webRequest = this;
+			UnityWebRequestAsyncOperation op = m_op;
+			m_http = Http.Get(url, delegate { op.Finish(); });
+			if (downloadHandler != null) downloadHandler.m_http = m_http;
+			return m_op;
+		}
+
+		[Obsolete("Use SendWebRequest()")]
+		public AsyncOperation Send() { return SendWebRequest(); }
+
+		public bool isDone { get { return m_http != null && m_http.m_done; } }
+		public bool isNetworkError { get { return isDone && m_http.m_networkError; } }
+		public bool isHttpError { get { return isDone && !m_http.m_networkError && m_http.m_status >= 400; } }
+
+		[Obsolete("Use isNetworkError")]
+		public bool isError { get { return isNetworkError; } }
+
+		public string error { get { return isDone ? m_http.m_error : null; } }
+		public long responseCode { get { return isDone ? m_http.m_status : 0; } }
+
+		public void Dispose() { }
+	}
+}

@@ -1,0 +1,13 @@
+// Stand-in for UnityEngine.UI.CanvasScaler (Unity UI): how the canvas scales to the screen, kept as data.
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+	public class CanvasScaler : UIBehaviour
+	{
+		public enum ScreenMatchMode { MatchWidthOrHeight = 0, Expand = 1, Shrink = 2 }
+
+		public ScreenMatchMode screenMatchMode { get; set; }
+		public float matchWidthOrHeight { get; set; }
+	}
+}

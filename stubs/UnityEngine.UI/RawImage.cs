@@ -1,0 +1,14 @@
+// Stand-in for UnityEngine.UI.RawImage (Unity UI): shows a texture.
+namespace UnityEngine.UI
+{
+	public class RawImage : MaskableGraphic
+	{
+		public Texture texture { get; set; }
+
+		/// <summary>Sizes the rectangle to the texture's pixel size.</summary>
+		public override void SetNativeSize()
+		{
+			if (texture != null) rectTransform.sizeDelta = new Vector2(texture.width, texture.height);
+		}
+	}
+}

@@ -1,0 +1,9 @@
+// Stand-in for UnityEngine.UI.Text (Unity UI): a text label.
+namespace UnityEngine.UI
+{
+	public class Text : MaskableGraphic
+	{
+		public virtual string text { get; set; } = "";
+		public int fontSize { get; set; } = 14;
+	}
+}

@@ -1,0 +1,95 @@
+// Stand-in for UnityEngine.Object (Unity engine): base of every engine object; name, identity, Unity's
+// "fake null" once destroyed, Destroy (end of frame), DontDestroyOnLoad and Instantiate (hierarchy clone).
+using System;
+
+namespace UnityEngine
+{
+	public class Object
+	{
+		static int s_nextId;
+
+		internal int m_instanceId = --s_nextId;
+		internal bool m_destroyed;
+		internal string m_name = "";
+
+		public string name
+		{
+			get { return GetName(); }
+			set { SetName(value); }
+		}
+
+		internal virtual string GetName() { return m_name; }
+		internal virtual void SetName(string value) { m_name = value ?? ""; }
+
+		public int GetInstanceID() { return m_instanceId; }
+
+		internal static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.m_destroyed; }
+
+		public static implicit operator bool(Object o) { return !IsNull(o); }
+
+		public static bool operator ==(Object a, Object b)
+		{
+			bool an = IsNull(a), bn = IsNull(b);
+			if (an || bn) return an && bn;
+			return ReferenceEquals(a, b);
+		}
+
+		public static bool operator !=(Object a, Object b) { return !(a == b); }
+
+		public override bool Equals(object other)
+		{
+			if (other is Object) return this == (Object)other;
+			return other == null && m_destroyed;
+		}
+
+		public override int GetHashCode() { return m_instanceId; }
+
+		public override string ToString() { return name + " (" + GetType().FullName + ")"; }
+
+		/// <summary>Removes the object (a GameObject with its children and components, or one component) at the end of the frame.</summary>
+		public static void Destroy(Object obj) { Destroy(obj, 0f); }
+
+		/// <summary>Removes the object after t seconds of game time, at the end of that frame.</summary>
+		public static void Destroy(Object obj, float t)
+		{
+			if (IsNull(obj)) return;
+			Engine.QueueDestroy(obj, t);
+		}
+
+		public static void DestroyImmediate(Object obj)
+		{
+			if (IsNull(obj)) return;
+			Engine.DestroyNow(obj);
+		}
+
+		/// <summary>Keeps the object's root GameObject across scene loads.</summary>
+		public static void DontDestroyOnLoad(Object target)
+		{
+			if (IsNull(target)) return;
+			GameObject go = target as GameObject;
+			if (go == null && target is Component) go = ((Component)target).gameObject;
+			if (go == null) return;
+			go.transform.root.gameObject.m_dontDestroy = true;
+		}
+
+		public static Object Instantiate(Object original) { return Engine.Instantiate(original, null, false, null); }
+		public static Object Instantiate(Object original, Transform parent) { return Engine.Instantiate(original, parent, false, null); }
+		public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) { return Engine.Instantiate(original, parent, instantiateInWorldSpace, null); }
+		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Engine.Instantiate(original, null, false, new Pose(position, rotation)); }
+		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) { return Engine.Instantiate(original, parent, false, new Pose(position, rotation)); }
+		public static T Instantiate<T>(T original) where T : Object { return (T)Engine.Instantiate(original, null, false, null); }
+		public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Engine.Instantiate(original, parent, false, null); }
+		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)Engine.Instantiate(original, parent, worldPositionStays, null); }
+		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Engine.Instantiate(original, null, false, new Pose(position, rotation)); }
+		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object { return (T)Engine.Instantiate(original, parent, false, new Pose(position, rotation)); }
+
+		internal class Pose
+		{
+			public Vector3 position;
+			public Quaternion rotation;
+			public Pose(Vector3 p, Quaternion r) { position = p; rotation = r; }
+		}
+
+		internal Object CloneObject() { return (Object)MemberwiseClone(); }
+	}
+}

@@ -1,0 +1,10 @@
+// Stand-in for UnityEngine.Time (Unity engine): the frame clock the host steps.
+namespace UnityEngine
+{
+	public static class Time
+	{
+		public static float deltaTime { get { return EngineHost.frameTime; } }
+		public static float time { get { return (float)Engine.s_time; } }
+		public static int frameCount { get { return Engine.s_frameCount; } }
+	}
+}
