@@ -64,7 +64,7 @@ namespace UnityEngine
 			{
 				foreach (FieldInfo f in k.GetFields(AnyInstance))
 				{
-					if (f.IsInitOnly || f.IsLiteral || f.IsNotSerialized) continue;
+					if (f.IsInitOnly || f.IsLiteral || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
 					if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) continue;
 					if (f.IsDefined(typeof(HideInInspector), true)) continue;
 					if (f.GetValue(c) != null) continue;

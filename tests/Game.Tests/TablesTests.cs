@@ -100,6 +100,7 @@ public class TablesTests
 		Assert.Equal(1 + 2, (int)(ObscuredInt)field.GetValue(popup));
 		UnityEngine.Object.Destroy(go);
 		EngineHost.Step();
+		DataManager.instance().add_upgrade_user_data(0, "Hon", 0);
 	}
 
 	[Fact]
