@@ -31,6 +31,8 @@ public class ArcherTower : Agent
     public void init(string _key, Vector3 _standByPos, Button _site, int _idSite, bool _skipBuildTime)
     {
         gameObject.SetActive(true);
+        m_isSimulate = false;
+        transform.Find("imgArea").gameObject.SetActive(false);
         init_data(_key);
         m_vStandByPos = _standByPos;
         m_btnSite = _site;
@@ -54,19 +56,11 @@ public class ArcherTower : Agent
             m_fMaxHp = m_unitStat.fHp[Mathf.Min(m_unitStat.fHp.Length - 1, m_nLevel)];
         m_fHp = m_fMaxHp;
         init_buff(this);
+        // The player's upgrades: range in map units and percent, damage in percent.
         m_curRate = new _UnitCurStatRate();
-        Dictionary<string, List<_UpgradeBuff>> buffs = KgGameLogic.instance() != null ? KgGameLogic.instance().m_dicUpgradeBuff : null;
-        if (buffs != null && buffs.ContainsKey(upgrade_key()))
-        {
-            List<_UpgradeBuff> list = buffs[upgrade_key()];
-            for (int i = 0; i < list.Count; i++)
-            {
-                // Range bonuses in map units or percent, and a damage bonus in percent.
-                if (list[i].dicStat.ContainsKey("arx")) m_curRate.fAttackRange += float.Parse(list[i].dicStat["arx"][0]);
-                if (list[i].dicStat.ContainsKey("arx_p")) m_curRate.fAttackRangeP += float.Parse(list[i].dicStat["arx_p"][0]) * 0.01f;
-                if (list[i].dicStat.ContainsKey("ap_p")) add_damage(float.Parse(list[i].dicStat["ap_p"][0]) * 0.01f);
-            }
-        }
+        m_curRate.fAttackRange = upgrade_stat(upgrade_key(), "arx");
+        m_curRate.fAttackRangeP = upgrade_stat(upgrade_key(), "arx_p") * 0.01f;
+        add_damage((upgrade_stat(upgrade_key(), "ap_p") + upgrade_stat(upgrade_key(), "map_p")) * 0.01f);
         update_area();
     }
 

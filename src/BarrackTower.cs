@@ -39,6 +39,8 @@ public class BarrackTower : Agent
     public void init(string _key, Vector3 _standByPos, Button _site, int _idSite, bool _skipBuildTime)
     {
         gameObject.SetActive(true);
+        m_isSimulate = false;
+        transform.Find("imgArea").gameObject.SetActive(false);
         init_data(_key);
         m_btnSite = _site;
         m_idSite = _idSite;

@@ -150,6 +150,23 @@ public class KgUnit : MonoBehaviour
     }
 
     /// <summary>
+    /// Sum of one stat of the player's upgrades for a target ("Archer", "Barrack", ...), from
+    /// KgGameLogic.m_dicUpgradeBuff; 0 without any.
+    /// </summary>
+    protected static float upgrade_stat(string _target, string _stat)
+    {
+        KgGameLogic logic = KgGameLogic.instance();
+        if (logic == null || logic.m_dicUpgradeBuff == null || !logic.m_dicUpgradeBuff.ContainsKey(_target)) return 0f;
+        float sum = 0f;
+        List<_UpgradeBuff> buffs = logic.m_dicUpgradeBuff[_target];
+        for (int i = 0; i < buffs.Count; i++)
+        {
+            if (buffs[i].dicStat.ContainsKey(_stat)) sum += float.Parse(buffs[i].dicStat[_stat][0]);
+        }
+        return sum;
+    }
+
+    /// <summary>
     /// Puts the unit back into its pool after the delay.
     /// </summary>
     public void release(float _delay)

@@ -66,7 +66,20 @@ public class MonProc : Agent
         m_data = FighterInfoLoader.instance().get_data(_key);
         m_unitInfo = m_data.info;
         m_unitStat = m_data.stat;
-        m_fMaxHp = m_unitStat.fHp[Mathf.Min(m_unitStat.fHp.Length - 1, m_nLevel)];
+        float hpRate = 1f;
+        if (m_isHon)
+        {
+            // A soul fights at the player's level of it (grown as the hero room shows it).
+            UnitUserData user = DataManager.instance().get_unit_user_data(int.Parse(_key.Substring(3)), "Hon");
+            if (user != null && user.gLv > 0)
+                m_data.add_growth_data(ref m_unitStat, (int)user.gLv - 1, PopupHeroRoom.s_statRatePerHonLevel[(int)user.gLv - 1]);
+        }
+        else
+        {
+            // Monsters are as tough as the difficulty, or in a named mode the wave, makes them.
+            hpRate = Globals.instance().get_difficulty_rate();
+        }
+        m_fMaxHp = m_unitStat.fHp[Mathf.Min(m_unitStat.fHp.Length - 1, m_nLevel)] * hpRate;
         m_fHp = m_fMaxHp;
         init_buff(this);
         m_isInvisible = m_isInvisibleToTower;

@@ -13,6 +13,9 @@ public class WarriorProc : Agent
 
     protected BarrackTower m_tower = null;
     protected int m_index = 0;
+    // The player's barrack upgrades (percent of hp and defence) for a barrack's warriors.
+    float m_hpRate = 0f;
+    float m_dpRate = 0f;
 
     protected override void init_unit()
     {
@@ -67,16 +70,24 @@ public class WarriorProc : Agent
         m_poolKey = _key;
         m_unitInfo = _data.info;
         m_unitStat = _stat;
+        m_hpRate = m_tower != null ? upgrade_stat("Barrack", "hp_p") * 0.01f : 0f;
+        m_dpRate = m_tower != null ? upgrade_stat("Barrack", "dp_p") * 0.01f : 0f;
         reset_hp();
         if (m_tower != null && m_tower.m_infinityLevel > 0) set_infinity_level(m_tower.m_infinityLevel);
     }
 
     protected void reset_hp()
     {
-        m_fMaxHp = m_unitStat.fHp[Mathf.Min(m_unitStat.fHp.Length - 1, m_nLevel)];
+        m_fMaxHp = m_unitStat.fHp[Mathf.Min(m_unitStat.fHp.Length - 1, m_nLevel)] * (1f + m_hpRate);
         m_fHp = m_fMaxHp;
         init_buff(this);
         update_hp(eTowerType.eTYPE_NONE);
+    }
+
+    public override void init_buff(Agent _target)
+    {
+        base.init_buff(_target);
+        m_curData.fDp *= 1f + m_dpRate;
     }
 
     public void add_infinity_level_warrior()

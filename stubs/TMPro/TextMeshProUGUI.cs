@@ -1,12 +1,10 @@
-// Stand-in for TMPro.TMP_Text and TMPro.TextMeshProUGUI (TextMesh Pro): a UI text label.
+// Stand-in for TMPro.TextMeshProUGUI (TextMesh Pro): a UI text label.
 using UnityEngine.UI;
 
 namespace TMPro
 {
-	public abstract class TMP_Text : MaskableGraphic
+	public class TextMeshProUGUI : MaskableGraphic
 	{
-		public virtual string text { get; set; } = "";
+		public string text { get; set; } = "";
 	}
-
-	public class TextMeshProUGUI : TMP_Text { }
 }

@@ -23,7 +23,6 @@ namespace UnityEngine.EventSystems
 				made.m_dontDestroy = true;
 				return s_current = made.AddComponent<EventSystem>();
 			}
-			set { s_current = value; }
 		}
 	}
 }

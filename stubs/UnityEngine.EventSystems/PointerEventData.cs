@@ -1,15 +1,10 @@
-// Stand-in for UnityEngine.EventSystems.BaseEventData, PointerEventData and RaycastResult (Unity UI): pointer
-// event data for UI raycasts.
+// Stand-in for UnityEngine.EventSystems.PointerEventData and RaycastResult (Unity UI): pointer event data for
+// UI raycasts.
 namespace UnityEngine.EventSystems
 {
-	public class BaseEventData
+	public class PointerEventData
 	{
-		public BaseEventData(EventSystem eventSystem) { }
-	}
-
-	public class PointerEventData : BaseEventData
-	{
-		public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
+		public PointerEventData(EventSystem eventSystem) { }
 
 		public Vector2 position { get; set; }
 	}

@@ -8,14 +8,10 @@ namespace UnityEngine.Networking
 	public class DownloadHandler
 	{
 		internal Http m_http;
-		public byte[] data { get { return m_http == null ? null : m_http.m_bytes; } }
 		public string text { get { return m_http == null ? null : Encoding.UTF8.GetString(m_http.m_bytes); } }
 	}
 
-	public class UnityWebRequestAsyncOperation : AsyncOperation
-	{
-		public UnityWebRequest webRequest { get; internal set; }
-	}
+	public class UnityWebRequestAsyncOperation : AsyncOperation { }
 
 	public class UnityWebRequest : IDisposable
 	{
@@ -24,8 +20,8 @@ namespace UnityEngine.Networking
 
 		public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
 
-		public string url { get; set; }
-		public string method { get; set; }
+		public string url { get; private set; }
+		public string method { get; private set; }
 		public DownloadHandler downloadHandler { get; set; }
 
 		public static UnityWebRequest Get(string uri)
@@ -40,7 +36,6 @@ namespace UnityEngine.Networking
 		{
 			if (m_op != null) return m_op;
 			m_op = new UnityWebRequestAsyncOperation();
-			m_op.webRequest = this;
 			UnityWebRequestAsyncOperation op = m_op;
 			m_http = Http.Get(url, delegate { op.Finish(); });
 			if (downloadHandler != null) downloadHandler.m_http = m_http;
@@ -50,15 +45,14 @@ namespace UnityEngine.Networking
 		[Obsolete("Use SendWebRequest()")]
 		public AsyncOperation Send() { return SendWebRequest(); }
 
-		public bool isDone { get { return m_http != null && m_http.m_done; } }
+		bool isDone { get { return m_http != null && m_http.m_done; } }
+
 		public bool isNetworkError { get { return isDone && m_http.m_networkError; } }
-		public bool isHttpError { get { return isDone && !m_http.m_networkError && m_http.m_status >= 400; } }
 
 		[Obsolete("Use isNetworkError")]
 		public bool isError { get { return isNetworkError; } }
 
 		public string error { get { return isDone ? m_http.m_error : null; } }
-		public long responseCode { get { return isDone ? m_http.m_status : 0; } }
 
 		public void Dispose() { }
 	}

@@ -1,12 +1,7 @@
-// Stand-in for UnityEngine.SceneManagement.SceneManager and Scene (Unity engine): loads the scenes the host
+// Stand-in for UnityEngine.SceneManagement.SceneManager (Unity engine): loads the scenes the host
 // registered (EngineHost.RegisterScene): everything not kept by DontDestroyOnLoad is destroyed, then the scene is built.
 namespace UnityEngine.SceneManagement
 {
-	public struct Scene
-	{
-		public string name { get; internal set; }
-	}
-
 	public static class SceneManager
 	{
 		/// <summary>Loads the scene at once.</summary>
@@ -14,7 +9,5 @@ namespace UnityEngine.SceneManagement
 
 		/// <summary>Loads the scene at the start of the next frame; the operation is done after it.</summary>
 		public static AsyncOperation LoadSceneAsync(string sceneName) { return Engine.LoadSceneAsync(sceneName); }
-
-		public static Scene GetActiveScene() { Scene s = new Scene(); s.name = Engine.s_sceneName; return s; }
 	}
 }

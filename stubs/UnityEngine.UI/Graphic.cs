@@ -9,7 +9,6 @@ namespace UnityEngine.UI
 		internal Color m_color = Color.white;
 
 		public virtual Color color { get { return m_color; } set { m_color = value; } }
-		public bool raycastTarget { get; set; } = true;
 		public RectTransform rectTransform { get { return (RectTransform)transform; } }
 
 		public virtual void SetNativeSize() { }

@@ -5,10 +5,10 @@ namespace UnityEngine.UI
 	{
 		public Texture texture { get; set; }
 
-		/// <summary>Sizes the rectangle to the texture's pixel size.</summary>
+		/// <summary>Sizes the rectangle to the texture's pixel size (a texture without pixels leaves it as it is).</summary>
 		public override void SetNativeSize()
 		{
-			if (texture != null) rectTransform.sizeDelta = new Vector2(texture.width, texture.height);
+			if (texture != null && texture.width > 0 && texture.height > 0) rectTransform.sizeDelta = new Vector2(texture.width, texture.height);
 		}
 	}
 }

@@ -21,51 +21,16 @@ namespace UnityEngine.UI
 
 	public class Toggle : Selectable
 	{
-		public class ToggleEvent : UnityEvent<bool> { }
-
-		internal bool m_isOn;
-		internal ToggleEvent m_onValueChanged = new ToggleEvent();
-
-		public ToggleGroup group { get; set; }
-		public ToggleEvent onValueChanged { get { return m_onValueChanged; } set { m_onValueChanged = value; } }
-
-		/// <summary>Setting a new value raises onValueChanged.</summary>
-		public bool isOn
-		{
-			get { return m_isOn; }
-			set
-			{
-				if (m_isOn == value) return;
-				m_isOn = value;
-				m_onValueChanged.Invoke(value);
-			}
-		}
+		public bool isOn { get; set; }
 	}
 
 	public class ToggleGroup : UIBehaviour { }
 
 	public class Slider : Selectable
 	{
-		public class SliderEvent : UnityEvent<float> { }
-
 		internal float m_value;
-		internal SliderEvent m_onValueChanged = new SliderEvent();
 
-		public float minValue { get; set; } = 0f;
-		public float maxValue { get; set; } = 1f;
-		public SliderEvent onValueChanged { get { return m_onValueChanged; } set { m_onValueChanged = value; } }
-
-		/// <summary>Clamped to [minValue, maxValue]; a change raises onValueChanged.</summary>
-		public float value
-		{
-			get { return m_value; }
-			set
-			{
-				float v = Mathf.Clamp(value, minValue, maxValue);
-				if (v == m_value) return;
-				m_value = v;
-				m_onValueChanged.Invoke(v);
-			}
-		}
+		/// <summary>Clamped to the default range [0, 1].</summary>
+		public float value { get { return m_value; } set { m_value = Mathf.Clamp01(value); } }
 	}
 }

@@ -4,6 +4,5 @@ namespace UnityEngine.UI
 	public class Text : MaskableGraphic
 	{
 		public virtual string text { get; set; } = "";
-		public int fontSize { get; set; } = 14;
 	}
 }

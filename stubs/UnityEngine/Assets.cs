@@ -8,13 +8,7 @@ namespace UnityEngine
 	{
 		internal byte[] m_bytes = new byte[0];
 
-		public TextAsset() { }
-		public TextAsset(string text) { m_bytes = Encoding.UTF8.GetBytes(text ?? ""); }
-
 		public string text { get { return Encoding.UTF8.GetString(m_bytes); } }
-		public byte[] bytes { get { return m_bytes; } }
-
-		public override string ToString() { return text; }
 	}
 
 	public class Texture : Object
@@ -22,8 +16,8 @@ namespace UnityEngine
 		internal int m_width;
 		internal int m_height;
 
-		public virtual int width { get { return m_width; } set { m_width = value; } }
-		public virtual int height { get { return m_height; } set { m_height = value; } }
+		public int width { get { return m_width; } }
+		public int height { get { return m_height; } }
 	}
 
 	public class Texture2D : Texture
@@ -47,32 +41,15 @@ namespace UnityEngine
 
 	public class Sprite : Object
 	{
-		internal Texture2D m_texture;
-		internal Rect m_rect;
-
 		internal Sprite() { }
-
-		public Texture2D texture { get { return m_texture; } }
-		public Rect rect { get { return m_rect; } }
-
-		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
-		{
-			Sprite s = new Sprite();
-			s.m_texture = texture;
-			s.m_rect = rect;
-			s.m_name = texture == null ? "" : texture.name;
-			return s;
-		}
 	}
 
 	public class AudioClip : Object
 	{
 		internal AudioClip() { }
-		public float length { get { return 0f; } }
 	}
 
 	public class ScriptableObject : Object
 	{
-		public static T CreateInstance<T>() where T : ScriptableObject, new() { return new T(); }
 	}
 }

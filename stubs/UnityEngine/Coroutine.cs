@@ -43,11 +43,8 @@ namespace UnityEngine
 	public class AsyncOperation : YieldInstruction
 	{
 		internal bool m_isDone;
-		internal float m_progress;
 		public bool isDone { get { return m_isDone; } }
-		public float progress { get { return m_isDone ? 1f : m_progress; } }
-		public bool allowSceneActivation { get; set; } = true;
 
-		internal void Finish() { m_isDone = true; m_progress = 1f; }
+		internal void Finish() { m_isDone = true; }
 	}
 }

@@ -6,7 +6,6 @@ namespace UnityEngine
 		public static void Log(object message) { EngineHost.Emit(Text(message)); }
 		public static void LogWarning(object message) { EngineHost.Emit("Warning: " + Text(message)); }
 		public static void LogError(object message) { EngineHost.Emit("Error: " + Text(message)); }
-		public static void LogException(System.Exception exception) { Engine.LogException(exception); }
 
 		static string Text(object message) { return message == null ? "Null" : message.ToString(); }
 	}

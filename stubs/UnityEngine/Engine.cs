@@ -17,7 +17,6 @@ namespace UnityEngine
 		static readonly List<KeyValuePair<Object, double>> s_destroys = new List<KeyValuePair<Object, double>>();
 		static readonly List<Func<bool>> s_pollers = new List<Func<bool>>();
 		internal static readonly Dictionary<string, Action> s_scenes = new Dictionary<string, Action>();
-		internal static string s_sceneName = "";
 		internal static bool s_building;
 		internal static bool s_inFrame;
 		internal static double s_time;
@@ -348,13 +347,6 @@ namespace UnityEngine
 				if (ReferenceEquals(e.owner, owner) && (name == null || e.name == name)) e.dead = true;
 		}
 
-		internal static bool IsInvoking(MonoBehaviour owner, string name)
-		{
-			foreach (InvokeEntry e in s_invokes)
-				if (!e.dead && ReferenceEquals(e.owner, owner) && (name == null || e.name == name)) return true;
-			return false;
-		}
-
 		static void RunInvokes()
 		{
 			foreach (InvokeEntry e in s_invokes.ToArray())
@@ -416,7 +408,6 @@ namespace UnityEngine
 			}
 			foreach (GameObject go in s_objects.ToArray())
 				if (!go.m_destroyed && go.m_transform.m_parent == null && !go.m_dontDestroy && !go.m_isAsset) DestroyNow(go);
-			s_sceneName = name;
 			int before = s_objects.Count;
 			s_building = true;
 			List<GameObject> roots = new List<GameObject>();

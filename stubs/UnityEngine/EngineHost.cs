@@ -65,7 +65,7 @@ namespace UnityEngine
 		/// <summary>Input.GetKeyDown(key) is true during the next frame.</summary>
 		public static void PressKey(KeyCode key) { Input.Press(key); }
 
-		/// <summary>Input.touches from the next frame on (none: pass nothing).</summary>
+		/// <summary>What Input.touches answers until the next call (no arguments: no touches).</summary>
 		public static void SetTouches(params Touch[] touches) { Input.s_touches = touches ?? new Touch[0]; }
 
 		/// <summary>OnApplicationPause(pause) on every behaviour, as when the app goes to/returns from background.</summary>

@@ -90,22 +90,6 @@ namespace UnityEngine
 			return default(T);
 		}
 
-		public Component[] GetComponents(Type type)
-		{
-			List<Component> l = new List<Component>();
-			foreach (Component c in m_components)
-				if (!c.m_destroyed && type.IsInstanceOfType(c)) l.Add(c);
-			return l.ToArray();
-		}
-
-		public T[] GetComponents<T>()
-		{
-			List<T> l = new List<T>();
-			foreach (Component c in m_components)
-				if (!c.m_destroyed && c is T) l.Add((T)(object)c);
-			return l.ToArray();
-		}
-
 		public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
 
 		public T GetComponentInChildren<T>(bool includeInactive)
@@ -134,6 +118,7 @@ namespace UnityEngine
 				Collect(t.m_gameObject, includeInactive, l);
 		}
 
+		/// <summary>The first component of type T on this object or an ancestor (active objects only).</summary>
 		public T GetComponentInParent<T>()
 		{
 			for (Transform t = m_transform; t != null; t = t.m_parent)

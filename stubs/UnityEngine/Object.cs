@@ -21,8 +21,6 @@ namespace UnityEngine
 		internal virtual string GetName() { return m_name; }
 		internal virtual void SetName(string value) { m_name = value ?? ""; }
 
-		public int GetInstanceID() { return m_instanceId; }
-
 		internal static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.m_destroyed; }
 
 		public static implicit operator bool(Object o) { return !IsNull(o); }
@@ -54,12 +52,6 @@ namespace UnityEngine
 		{
 			if (IsNull(obj)) return;
 			Engine.QueueDestroy(obj, t);
-		}
-
-		public static void DestroyImmediate(Object obj)
-		{
-			if (IsNull(obj)) return;
-			Engine.DestroyNow(obj);
 		}
 
 		/// <summary>Keeps the object's root GameObject across scene loads.</summary>

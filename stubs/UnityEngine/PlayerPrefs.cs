@@ -27,9 +27,8 @@ namespace UnityEngine
 					string[] p = line.Split('\t');
 					if (p.Length != 3) continue;
 					string key = Unescape(p[0]), v = Unescape(p[2]);
-					int i; float f;
+					int i;
 					if (p[1] == "i" && int.TryParse(v, NumberStyles.Integer, CultureInfo.InvariantCulture, out i)) s_values[key] = i;
-					else if (p[1] == "f" && float.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out f)) s_values[key] = f;
 					else if (p[1] == "s") s_values[key] = v;
 				}
 			}
@@ -41,8 +40,8 @@ namespace UnityEngine
 			StringBuilder sb = new StringBuilder();
 			foreach (KeyValuePair<string, object> kv in s_values)
 			{
-				string type = kv.Value is int ? "i" : kv.Value is float ? "f" : "s";
-				string v = kv.Value is float ? ((float)kv.Value).ToString("R", CultureInfo.InvariantCulture) : Convert.ToString(kv.Value, CultureInfo.InvariantCulture);
+				string type = kv.Value is int ? "i" : "s";
+				string v = Convert.ToString(kv.Value, CultureInfo.InvariantCulture);
 				sb.Append(Escape(kv.Key)).Append('\t').Append(type).Append('\t').Append(Escape(v)).Append('\n');
 			}
 			string tmp = s_file + ".tmp";
@@ -82,14 +81,6 @@ namespace UnityEngine
 		}
 		public static void SetInt(string key, int value) { Set(key, value); }
 
-		public static float GetFloat(string key) { return GetFloat(key, 0f); }
-		public static float GetFloat(string key, float defaultValue)
-		{
-			object v;
-			return Store().TryGetValue(key, out v) && v is float ? (float)v : defaultValue;
-		}
-		public static void SetFloat(string key, float value) { Set(key, value); }
-
 		public static string GetString(string key) { return GetString(key, ""); }
 		public static string GetString(string key, string defaultValue)
 		{
@@ -97,19 +88,6 @@ namespace UnityEngine
 			return Store().TryGetValue(key, out v) && v is string ? (string)v : defaultValue;
 		}
 		public static void SetString(string key, string value) { Set(key, value ?? ""); }
-
-		public static bool HasKey(string key) { return Store().ContainsKey(key); }
-
-		public static void DeleteKey(string key)
-		{
-			if (Store().Remove(key)) Write();
-		}
-
-		public static void DeleteAll()
-		{
-			Store().Clear();
-			Write();
-		}
 
 		/// <summary>Writes the store to its file (changes are already written through).</summary>
 		public static void Save()

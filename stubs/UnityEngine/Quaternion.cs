@@ -12,9 +12,7 @@ namespace UnityEngine
 
 		public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
 
-		public static Quaternion identity { get { return new Quaternion(0f, 0f, 0f, 1f); } }
-
-		public static Quaternion Euler(float x, float y, float z) { return Euler(new Vector3(x, y, z)); }
+		internal static Quaternion identity { get { return new Quaternion(0f, 0f, 0f, 1f); } }
 
 		public static Quaternion Euler(Vector3 euler)
 		{
@@ -22,7 +20,7 @@ namespace UnityEngine
 			Quaternion qx = Axis(euler.x * Mathf.Deg2Rad, 1f, 0f, 0f);
 			Quaternion qy = Axis(euler.y * Mathf.Deg2Rad, 0f, 1f, 0f);
 			Quaternion qz = Axis(euler.z * Mathf.Deg2Rad, 0f, 0f, 1f);
-			return qy * qx * qz;
+			return Multiply(Multiply(qy, qx), qz);
 		}
 
 		static Quaternion Axis(float rad, float ax, float ay, float az)
@@ -52,7 +50,6 @@ namespace UnityEngine
 				}
 				return new Vector3(Wrap(ex), Wrap(ey), Wrap(ez));
 			}
-			set { this = Euler(value); }
 		}
 
 		static float Wrap(double rad)
@@ -64,7 +61,7 @@ namespace UnityEngine
 			return (float)deg;
 		}
 
-		public static Quaternion operator *(Quaternion a, Quaternion b)
+		internal static Quaternion Multiply(Quaternion a, Quaternion b)
 		{
 			return new Quaternion(
 				a.w * b.x + a.x * b.w + a.y * b.z - a.z * b.y,
@@ -73,7 +70,7 @@ namespace UnityEngine
 				a.w * b.w - a.x * b.x - a.y * b.y - a.z * b.z);
 		}
 
-		public static Quaternion Inverse(Quaternion q) { return new Quaternion(-q.x, -q.y, -q.z, q.w); }
+		internal static Quaternion Inverse(Quaternion q) { return new Quaternion(-q.x, -q.y, -q.z, q.w); }
 
 		public override string ToString() { return string.Format("({0:F1}, {1:F1}, {2:F1}, {3:F1})", x, y, z, w); }
 	}

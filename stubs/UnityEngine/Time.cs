@@ -5,6 +5,5 @@ namespace UnityEngine
 	{
 		public static float deltaTime { get { return EngineHost.frameTime; } }
 		public static float time { get { return (float)Engine.s_time; } }
-		public static int frameCount { get { return Engine.s_frameCount; } }
 	}
 }

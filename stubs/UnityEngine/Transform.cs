@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Transform (Unity engine): parent/children, names paths, position, scale and
+// Stand-in for UnityEngine.Transform (Unity engine): parent/children, Find by name or path, position, scale and
 // rotation. World position = parent's world position + parent's world scale * local position (rotation is
 // kept as data and composed only for rotation/eulerAngles).
 using System.Collections;
@@ -31,22 +31,6 @@ namespace UnityEngine
 
 		public Transform GetChild(int index) { return m_children[index]; }
 
-		public int GetSiblingIndex() { return m_parent == null ? 0 : m_parent.m_children.IndexOf(this); }
-
-		public void SetAsLastSibling()
-		{
-			if (m_parent == null) return;
-			m_parent.m_children.Remove(this);
-			m_parent.m_children.Add(this);
-		}
-
-		public void SetAsFirstSibling()
-		{
-			if (m_parent == null) return;
-			m_parent.m_children.Remove(this);
-			m_parent.m_children.Insert(0, this);
-		}
-
 		public void SetParent(Transform parent) { SetParent(parent, true); }
 
 		/// <summary>Moves this transform under parent (null = root). With worldPositionStays the world
@@ -67,7 +51,7 @@ namespace UnityEngine
 			{
 				Vector3 ps = parent == null ? Vector3.one : parent.lossyScale;
 				m_localScale = new Vector3(Div(scale.x, ps.x), Div(scale.y, ps.y), Div(scale.z, ps.z));
-				m_localRotation = parent == null ? rot : Quaternion.Inverse(parent.rotation) * rot;
+				m_localRotation = parent == null ? rot : Quaternion.Multiply(Quaternion.Inverse(parent.rotation), rot);
 				position = pos;
 			}
 			bool isActive = m_gameObject.activeInHierarchy;
@@ -81,7 +65,7 @@ namespace UnityEngine
 		public Vector3 localScale { get { return m_localScale; } set { m_localScale = value; } }
 		public Quaternion localRotation { get { return m_localRotation; } set { m_localRotation = value; } }
 
-		public Vector3 lossyScale
+		internal Vector3 lossyScale
 		{
 			get { return m_parent == null ? m_localScale : Vector3.Scale(m_parent.lossyScale, m_localScale); }
 		}
@@ -92,22 +76,16 @@ namespace UnityEngine
 			set { m_localPosition = m_parent == null ? value : m_parent.InverseTransformPoint(value); }
 		}
 
-		public Quaternion rotation
+		internal Quaternion rotation
 		{
-			get { return m_parent == null ? m_localRotation : m_parent.rotation * m_localRotation; }
-			set { m_localRotation = m_parent == null ? value : Quaternion.Inverse(m_parent.rotation) * value; }
+			get { return m_parent == null ? m_localRotation : Quaternion.Multiply(m_parent.rotation, m_localRotation); }
+			set { m_localRotation = m_parent == null ? value : Quaternion.Multiply(Quaternion.Inverse(m_parent.rotation), value); }
 		}
 
 		public Vector3 eulerAngles
 		{
 			get { return rotation.eulerAngles; }
 			set { rotation = Quaternion.Euler(value); }
-		}
-
-		public Vector3 localEulerAngles
-		{
-			get { return m_localRotation.eulerAngles; }
-			set { m_localRotation = Quaternion.Euler(value); }
 		}
 
 		/// <summary>Local point of this transform -> world point.</summary>
@@ -135,12 +113,6 @@ namespace UnityEngine
 				cur = next;
 			}
 			return cur;
-		}
-
-		public bool IsChildOf(Transform parent)
-		{
-			for (Transform t = this; t != null; t = t.m_parent) if (t == parent) return true;
-			return false;
 		}
 
 		public IEnumerator GetEnumerator() { return m_children.ToArray().GetEnumerator(); }
