@@ -35,6 +35,7 @@ public class HeroProc : WarriorProc
     /// </summary>
     public void init(Vector3 _localPos, _Fighter _data, int _gradeLevel)
     {
+        gameObject.SetActive(true);
         m_tower = null;
         m_nGrowthLevel = _gradeLevel;
         _UnitStat stat = _data.stat;

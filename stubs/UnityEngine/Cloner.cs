@@ -28,6 +28,7 @@ namespace UnityEngine
 			{
 				if (c is Transform || c.m_destroyed) continue;
 				Component k = (Component)c.CloneObject();
+				ResetUnserialized(k);
 				k.m_instanceId = new Object().m_instanceId;
 				k.m_gameObject = go;
 				MonoBehaviour mb = k as MonoBehaviour;
@@ -49,6 +50,33 @@ namespace UnityEngine
 				ct.m_children.Add(cc.m_transform);
 			}
 			return go;
+		}
+
+		/// <summary>Unity copies only the fields it serializes; the game's other fields start from their
+		/// initial values in the copy, as in a freshly made component.</summary>
+		static void ResetUnserialized(Component k)
+		{
+			object fresh = null;
+			for (Type t = k.GetType(); t != null && t.Assembly != typeof(Cloner).Assembly; t = t.BaseType)
+			{
+				foreach (FieldInfo f in t.GetFields(AnyInstance))
+				{
+					if (f.IsLiteral || IsSerialized(f)) continue;
+					if (fresh == null) fresh = Activator.CreateInstance(k.GetType(), true);
+					f.SetValue(k, f.GetValue(fresh));
+				}
+			}
+		}
+
+		static bool IsSerialized(FieldInfo f)
+		{
+			if (f.IsInitOnly || f.IsNotSerialized) return false;
+			if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) return false;
+			Type t = f.FieldType;
+			if (t.IsArray) t = t.GetElementType();
+			else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) t = t.GetGenericArguments()[0];
+			return t.IsPrimitive || t.IsEnum || t == typeof(string) || t.Assembly == typeof(Cloner).Assembly
+				|| (t.IsSerializable && !t.IsGenericType);
 		}
 
 		/// <summary>In every cloned component: references to source objects -> their clones; arrays and
