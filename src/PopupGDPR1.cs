@@ -14,7 +14,8 @@ public class PopupGDPR1 : PopupBase
 
 	private static string[] s_eu = { "gr", "si", "nl", "ie", "dk", "ee", "de", "gb", "lv", "at", "ro", "it", "lu", "cz", "lt", "hr", "mt", "cy", "be", "pt", "bg", "pl", "se", "fr", "es", "fi", "sk", "hu", "is", "no", "li" };
 
-	public bool isShow { get { return m_root.activeSelf; } }
+	private bool m_checking = false;
+	public bool isShow { get { return m_checking || m_root.activeSelf; } }
 
 	private void Awake()
 	{
@@ -42,6 +43,7 @@ public class PopupGDPR1 : PopupBase
 		if (PlayerPrefs.GetInt("eu_gdpr", 0) != 0)
 			return;
 
+		m_checking = true;
 		StartCoroutine(co_check_eu_gdpr());
 	}
 
@@ -109,5 +111,6 @@ public class PopupGDPR1 : PopupBase
 		{
 			m_root.SetActive(true);
 		}
+		m_checking = false;
 	}
 }
