@@ -1,13 +1,14 @@
+using System;
 using UnityEngine;
 using UnityEngine.Purchasing;
 
 /// <summary>
-/// The game's side of in-app purchases: gem products bought from the store. The store connection
-/// itself (initialising with ItemInfoLoader.m_productIds, buying, crediting the gems of a paid
-/// product) comes with the billing store; until then the store is never ready, so no product has
-/// store info, nothing can be bought and a restore finds nothing.
+/// The game's side of in-app purchases: gem packs bought from the store through Unity IAP. Start sets
+/// the store up with ItemInfoLoader.m_productIds, which the lobby fills (set_iap_info) on the same frame
+/// it first calls instance(). Until the store answers, no product has store info and nothing can be
+/// bought. A paid purchase credits the gems of the "Gem" row with that pid.
 /// </summary>
-public class IapManager : StaticObject
+public class IapManager : StaticObject, IStoreListener
 {
 	private static IapManager s_instance = null;
 
@@ -22,26 +23,46 @@ public class IapManager : StaticObject
 		return s_instance;
 	}
 
-	private bool m_isInitialized = false;
+	private IStoreController m_storeController = null;
+	private IExtensionProvider m_storeExtensionProvider = null;
+
+	void Start()
+	{
+		if (null == m_storeController)
+			InitializePurchasing();
+	}
+
+	public void InitializePurchasing()
+	{
+		if (IsInitialized())
+			return;
+
+		ConfigurationBuilder builder = ConfigurationBuilder.Instance(StandardPurchasingModule.Instance());
+		foreach (string productId in ItemInfoLoader.instance().m_productIds)
+			builder.AddProduct(productId, ProductType.Consumable);
+
+		UnityPurchasing.Initialize(this, builder);
+	}
 
 	public bool IsInitialized()
 	{
-		return m_isInitialized;
+		return m_storeController != null && m_storeExtensionProvider != null;
 	}
 
 	/// <summary>
-	/// Asks the store for earlier purchases, so a non-consumable bought on another install comes
-	/// back. Only gems (consumables) are sold, so there is nothing to restore.
+	/// Asks the store to hand back earlier purchases; each one comes back through ProcessPurchase.
 	/// </summary>
 	public void RestorePurchases()
 	{
 		if (!IsInitialized())
 		{
-			Debug.Log("RestorePurchases: the store is not ready, nothing restored.");
+			Debug.Log("RestorePurchases FAIL. Not initialized.");
 			return;
 		}
 
-		Debug.Log("RestorePurchases: nothing to restore.");
+		m_storeExtensionProvider.GetExtension<IAppleExtensions>().RestoreTransactions((result) => {
+			Debug.Log("RestorePurchases continuing: " + result + ". If no further messages, no purchases available to restore.");
+		});
 	}
 
 	public void BuyConsumable(string _productId)
@@ -52,7 +73,15 @@ public class IapManager : StaticObject
 			return;
 		}
 
-		throw new System.NotImplementedException("IapManager.BuyConsumable: the billing store is not joined yet");
+		Product product = m_storeController.products.WithID(_productId);
+		if (null == product)
+		{
+			Debug.Log("BuyConsumable FAIL. Not found: " + _productId);
+			return;
+		}
+
+		Debug.Log("Purchasing product asynchronously: " + product.definition.id);
+		m_storeController.InitiatePurchase(product);
 	}
 
 	/// <summary>
@@ -63,6 +92,47 @@ public class IapManager : StaticObject
 		if (!IsInitialized())
 			return null;
 
-		throw new System.NotImplementedException("IapManager.GetProductInfo: the billing store is not joined yet");
+		return m_storeController.products.WithID(_productId);
+	}
+
+	public void OnInitialized(IStoreController controller, IExtensionProvider extensions)
+	{
+		Debug.Log("OnInitialized: PASS");
+		m_storeController = controller;
+		m_storeExtensionProvider = extensions;
+	}
+
+	public void OnInitializeFailed(InitializationFailureReason error)
+	{
+		Debug.Log("OnInitializeFailed InitializationFailureReason:" + error);
+	}
+
+	/// <summary>
+	/// A paid purchase: the gems of the "Gem" row with that pid (fValue + fValue2) are credited
+	/// (the curGems setter saves them) and the purchase is reported.
+	/// </summary>
+	public PurchaseProcessingResult ProcessPurchase(PurchaseEventArgs args)
+	{
+		Product product = args.purchasedProduct;
+		foreach (_ItemInfo _item in ItemInfoLoader.instance().m_items["Gem"])
+		{
+			string pid;
+			if (_item.id <= 0 || !_item.dicStat.TryGetValue("pid", out pid) || !String.Equals(pid, product.definition.id, StringComparison.Ordinal))
+				continue;
+
+			Debug.Log(string.Format("ProcessPurchase: PASS. Product: '{0}'", product.definition.id));
+			Globals.instance().curGems += (int)(_item.fValue + _item.fValue2);
+
+			FacebookManager.instance().ReportPurchase(product.definition.id, (float)product.metadata.localizedPrice, product.metadata.isoCurrencyCode);
+			return PurchaseProcessingResult.Complete;
+		}
+
+		Debug.Log(string.Format("ProcessPurchase: FAIL. Unrecognized product: '{0}'", product.definition.id));
+		return PurchaseProcessingResult.Complete;
+	}
+
+	public void OnPurchaseFailed(Product product, PurchaseFailureReason failureReason)
+	{
+		Debug.Log(string.Format("OnPurchaseFailed: FAIL. Product: '{0}', PurchaseFailureReason: {1}", product.definition.id, failureReason));
 	}
 }
