@@ -114,6 +114,13 @@ static class Program
 			else if (to.IsEnum) value = Enum.Parse(to, s, true);
 			else if (to == typeof(int) || to == typeof(float) || to == typeof(bool) || to == typeof(long) || to == typeof(double))
 				value = Convert.ChangeType(s, to, CultureInfo.InvariantCulture);
+			else if (to == typeof(GameObject) || typeof(Component).IsAssignableFrom(to))
+			{
+				// A row or button handed to its handler: the active object at that path.
+				GameObject go = GameObject.Find(s);
+				value = !go ? null : to == typeof(GameObject) ? go : (object)go.GetComponent(to);
+				return value != null;
+			}
 			else return false;
 			return true;
 		}
@@ -148,6 +155,11 @@ static class Program
 	{
 		if (v is UnityEngine.Object)
 			return (UnityEngine.Object)v ? ((UnityEngine.Object)v).name : "null";
+		// A list shows its entries; a plain record (ItemUserData, ...) its public fields.
+		if (v is System.Collections.IEnumerable && !(v is string))
+			return "[" + string.Join(", ", System.Linq.Enumerable.Select(System.Linq.Enumerable.Cast<object>((System.Collections.IEnumerable)v), Show)) + "]";
+		if (v != null && v.GetType().GetMethod("ToString", Type.EmptyTypes).DeclaringType == typeof(object))
+			return "{" + string.Join(", ", Array.ConvertAll(v.GetType().GetFields(), f => f.Name + "=" + Show(f.GetValue(v)))) + "}";
 		return v == null ? "null" : Convert.ToString(v, CultureInfo.InvariantCulture);
 	}
 }

@@ -44,9 +44,30 @@ public static class LobbyScene
 		OkCancel();
 	}
 
+	// The store's four lists; each content holds one row template with the children the row code finds.
 	static void Store()
 	{
-		Hidden(POPUPS + "popupStore", typeof(PopupShop));
+		const string STORE = POPUPS + "popupStore/Root/";
+		PopupShop shop = Hidden(POPUPS + "popupStore", typeof(PopupShop)).GetComponent<PopupShop>();
+		(string, System.Type)[] pack = { ("Image_ItemBG/Raw_Item", typeof(RawImage)), ("TMP_Name", typeof(TextMeshProUGUI)), ("Text_Desc", typeof(Text)),
+			("Raw_Bonus/TMP_Value", typeof(TextMeshProUGUI)), ("Raw_Bonus/Raw_Eff", typeof(RawImage)), ("Raw_Sale/TMP_Value", typeof(TextMeshProUGUI)) };
+		shop.m_gemList = ScrollList(STORE + "Scroll_Gem", pack, ("Buy", null), ("Buy_F/Button_Buy", typeof(Button)),
+			("Buy_F/Button_Buy/TMP_Buy", typeof(TextMeshProUGUI)), ("Image_PriceBG/Text", typeof(TextMeshProUGUI)));
+		shop.m_goldList = ScrollList(STORE + "Scroll_Gold", pack, ("Image_PriceBG/TMP_Price", typeof(TextMeshProUGUI)));
+		shop.m_itemList = ScrollList(STORE + "Scroll_Item", pack[..3], ("Image_Count/Text_Count", typeof(Text)), ("Image_Count/RawImage", typeof(RawImage)),
+			("Image_HaveCount/Text_Count", typeof(Text)), ("Buy_Free/Button_Buy", typeof(Button)), ("Image_Cover", null),
+			("Image_TimeBG/TMP_Time", typeof(TextMeshProUGUI)), ("Buy", null), ("Image_PriceBG/TMP_Price", typeof(TextMeshProUGUI)));
+		shop.m_heroList = ScrollList(STORE + "Scroll_Hero", pack[1..3], ("Image_ItemBG/spineHero", typeof(Spine.Unity.SkeletonGraphic)),
+			("Image_PriceBG/TMP_Price", typeof(TextMeshProUGUI)), ("Buy", null));
+	}
+
+	static DynamicScrollView ScrollList(string path, (string, System.Type)[] shared, params (string, System.Type)[] own)
+	{
+		DynamicScrollView list = Node(path, typeof(DynamicScrollView)).GetComponent<DynamicScrollView>();
+		list.m_scrollContent = Node(path + "/Content");
+		foreach ((string child, System.Type type) in System.Linq.Enumerable.Concat(shared, own))
+			Node(path + "/Content/item/" + child, type == null ? System.Type.EmptyTypes : new[] { type });
+		return list;
 	}
 
 	static void HeroRoom()
@@ -74,9 +95,18 @@ public static class LobbyScene
 		Hidden(POPUPS + "popupDailyReward", typeof(PopupDailyReward));
 	}
 
+	// One card per reward: at most six (the money and five drawn).
 	static void OpenChest()
 	{
-		Hidden(POPUPS + "popupOpenChest", typeof(PopupOpenChest));
+		PopupOpenChest chest = Hidden(POPUPS + "popupOpenChest", typeof(PopupOpenChest)).GetComponent<PopupOpenChest>();
+		chest.m_spineCard = new Spine.Unity.SkeletonGraphic[6];
+		chest.m_itemCard = new ItemCard[6];
+		for (int i = 0; i < 6; ++i)
+		{
+			string card = POPUPS + "popupOpenChest/Root/Card" + i;
+			chest.m_spineCard[i] = Node(card + "/spineCard", typeof(Spine.Unity.SkeletonGraphic)).GetComponent<Spine.Unity.SkeletonGraphic>();
+			chest.m_itemCard[i] = Node(card + "/ItemCard", typeof(ItemCard)).GetComponent<ItemCard>();
+		}
 	}
 
 	static void Option()
