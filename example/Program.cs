@@ -1,6 +1,7 @@
 // The start: the host's part that Unity would do. Registers the scenes, loads the boot scene, runs frames and
 // reads typed commands on standard input, one per line (each what a tap or a key would do):
-//   <ComponentType> <method> [arg]   call that handler on the scene's object (as a button's wired handler)
+//   <ComponentType> <method> [arg]   call that handler on the scene's object (as a button's wired handler);
+//                                    an object argument is given by its path ("CanvasPopup/popupMapSelect/Modes/Mode1/1")
 //   key escape                       a key press (Input.GetKeyDown during the next frame)
 //   wait <seconds>                   run frames for that much game time
 //   get <ComponentType> <member>     print a field or property (static ones too; "m_txtCurGem.text" goes on)
@@ -114,6 +115,18 @@ static class Program
 			else if (to.IsEnum) value = Enum.Parse(to, s, true);
 			else if (to == typeof(int) || to == typeof(float) || to == typeof(bool) || to == typeof(long) || to == typeof(double))
 				value = Convert.ChangeType(s, to, CultureInfo.InvariantCulture);
+			else if (s.Contains('/') && (to == typeof(GameObject) || typeof(Component).IsAssignableFrom(to)))
+			{
+				// An object of the scene by its path (inactive ones too), as the inspector hands a button's
+				// object to its handler.
+				string[] p = s.Split('/', 2);
+				GameObject root = GameObject.Find(p[0]);
+				Transform t = root ? root.transform.Find(p[1]) : null;
+				value = !t ? null : to == typeof(GameObject) ? t.gameObject : (object)t.GetComponent(to);
+				// A toggle hands itself to its handler once the tap has turned it on.
+				if (value is UnityEngine.UI.Toggle) ((UnityEngine.UI.Toggle)value).isOn = true;
+				return value != null;
+			}
 			else return false;
 			return true;
 		}

@@ -61,12 +61,115 @@ public static class LobbyScene
 
 	static void MapSelect()
 	{
-		Hidden(POPUPS + "popupMapSelect", typeof(PopupMapSelect));
+		const string P = POPUPS + "popupMapSelect/";
+		PopupMapSelect popup = Hidden(POPUPS + "popupMapSelect", typeof(PopupMapSelect)).GetComponent<PopupMapSelect>();
+		// Up to 6 stars: 3 in story, one more for each harder mode cleared.
+		popup.m_star = new GameObject[6];
+		for (int i = 0; i < popup.m_star.Length; ++i)
+			popup.m_star[i] = Node(P + "Stars/" + i);
+		// Mode buttons story, challenge, hard, hell; each one's check is named by its difficulty, the name
+		// on_btn_difficulty reads from the object its button hands over.
+		popup.m_modes = new Transform[4];
+		popup.m_modeCheck = new GameObject[4];
+		for (int i = 0; i < 4; ++i)
+		{
+			string mode = P + "Modes/Mode" + i;
+			popup.m_modes[i] = Node(mode, typeof(Button)).transform;
+			Node(mode + "/Raw_Icon", typeof(RawImage));
+			Node(mode + "/TMP_Mode", typeof(TextMeshProUGUI));
+			popup.m_modeCheck[i] = Node(mode + "/" + i);
+		}
+		Team(popup, P);
+
+		popup.m_dropItemList = Rows(P + "DropItemList");
+		string row = P + "DropItemList/Content/Row/";
+		Node(row + "imgItem", typeof(Image));
+		Node(row + "Price/Text", typeof(Text));
+		Node(row + "imgBG", typeof(Image), typeof(Button));
+		Node(row + "check", typeof(RawImage));
 	}
 
 	static void Infinity()
 	{
-		Hidden(POPUPS + "popupInfinity", typeof(PopupInfinity));
+		const string P = POPUPS + "popupInfinity/";
+		PopupInfinity popup = Hidden(POPUPS + "popupInfinity", typeof(PopupInfinity)).GetComponent<PopupInfinity>();
+		Team(popup, P);
+
+		popup.m_rewardList = Rows(P + "RewardList");
+		string row = P + "RewardList/Content/Row/";
+		Node(row + "Button_Get", typeof(Button));
+		Node(row + "Image_ItemBG/Image_Icon/Image/RawImage", typeof(RawImage));
+		Node(row + "Image_ItemBG/Raw_Dia", typeof(RawImage));
+		Node(row + "Image_ItemBG/Raw_Check", typeof(RawImage));
+		Node(row + "Image_ItemBG/TMP_Reward", typeof(TextMeshProUGUI));
+		Node(row + "Text_Desc", typeof(Text));
+	}
+
+	// The team parts the map select and infinity popups share, under the same field names: the slots and the
+	// panels that change heroes (a picker of heroes 1-4, Globals.m_heroMax), the mercenary (1-6,
+	// m_mercenaryMax) and the souls (slots as many as upgrades can open, m_honSlotLimit).
+	static void Team(Component popup, string path)
+	{
+		Set(popup, "m_heroSlot", new[] { Slot(path + "HeroSlot1"), Slot(path + "HeroSlot2") });
+		Set(popup, "m_petSlot", Slot(path + "PetSlot"));
+		Set(popup, "m_honSlot", Slot(path + "HonSlot"));
+		Set(popup, "m_mercenarySlot", Slot(path + "MercenarySlot"));
+		Set(popup, "m_selectHeroSlot2", new[] { Slot(path + "ChangeHero/Slot1"), Slot(path + "ChangeHero/Slot2") });
+		Set(popup, "m_tgHeroList", Units(path + "ChangeHero/List", 4));
+		Set(popup, "m_mercenarySlot2", Slot(path + "ChangeMercenary/Slot"));
+		Set(popup, "m_tgMercenaryList", Units(path + "ChangeMercenary/List", 6));
+		Transform[] honSlots = new Transform[4];
+		for (int i = 0; i < honSlots.Length; ++i)
+			honSlots[i] = Slot(path + "ChangeHon/Slot" + (i + 1));
+		Set(popup, "m_selectHonSlot2", honSlots);
+		DynamicScrollView honList = Rows(path + "ChangeHon/List");
+		Node(path + "ChangeHon/List/Content/Row/Image_Card", typeof(ItemCard), typeof(Button));
+		Node(path + "ChangeHon/List/Content/Row/Image_Select");
+		Set(popup, "m_honList", honList);
+	}
+
+	static void Set(Component popup, string field, object value)
+	{
+		popup.GetType().GetField(field).SetValue(popup, value);
+	}
+
+	// A team slot (hero, mercenary, soul, pet) with its lock, icon, level and exp bar.
+	static Transform Slot(string path)
+	{
+		Transform slot = Node(path, typeof(Image), typeof(Button)).transform;
+		Node(path + "/lock");
+		Node(path + "/Raw_Icon", typeof(RawImage));
+		Node(path + "/Image_Level/Text", typeof(Text));
+		Node(path + "/Slider_Exp", typeof(Slider));
+		return slot;
+	}
+
+	// A picker of units 1..count: toggles named by unit id.
+	static ToggleGroup Units(string path, int count)
+	{
+		ToggleGroup group = Node(path, typeof(ToggleGroup)).GetComponent<ToggleGroup>();
+		for (int id = 1; id <= count; ++id)
+		{
+			string unit = path + "/" + id;
+			Node(unit, typeof(Toggle));
+			foreach (string part in new[] { "lock", "Raw_Icon", "check" })
+				Node(unit + "/" + part);
+			Node(unit + "/spineShadow", typeof(Spine.Unity.SkeletonGraphic));
+			Node(unit + "/spineHero", typeof(Spine.Unity.SkeletonGraphic));
+			Node(unit + "/Text_Name", typeof(Text));
+			Node(unit + "/Image_Level/Text", typeof(Text));
+			Node(unit + "/Slider_Exp", typeof(Slider));
+		}
+		return group;
+	}
+
+	// A DynamicScrollView whose content holds the row template "Row" (the caller adds its parts).
+	static DynamicScrollView Rows(string path)
+	{
+		DynamicScrollView list = Node(path, typeof(DynamicScrollView)).GetComponent<DynamicScrollView>();
+		list.m_scrollContent = Node(path + "/Content");
+		Node(path + "/Content/Row", typeof(ScrollViewItem));
+		return list;
 	}
 
 	static void DailyReward()
