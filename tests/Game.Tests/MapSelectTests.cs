@@ -220,10 +220,10 @@ public class MapSelectTests : IDisposable
 		popup.on_btn_select_hero(Tap(popup.m_tgHeroList, 1));		// hero 1 leaves slot 1
 		Assert.Equal(new[] { 0, 1 }, new[] { g.firstHeroIndex, g.secondHeroIndex });
 		Toggle hero1 = popup.m_tgHeroList.transform.Find("1").GetComponent<Toggle>();
-		hero1.isOn = false;
+		hero1.isOn = false;					// the group turns it off as hero 3 is tapped
 		popup.on_btn_select_hero(Tap(popup.m_tgHeroList, 3));		// not owned: locked
 		Assert.Equal(1, g.secondHeroIndex);
-		Assert.True(hero1.isOn);
+		Assert.True(hero1.isOn);				// the refusal turns the last choice back on
 		popup.on_btn_select_slot(0);
 		popup.on_btn_select_hero(Tap(popup.m_tgHeroList, 2));
 		Assert.Equal(2, g.firstHeroIndex);
