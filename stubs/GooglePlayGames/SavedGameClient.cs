@@ -1,6 +1,7 @@
 // Stand-in for the Google Play Games plugin's saved-game API (GooglePlayGames.BasicApi.SavedGame).
 // The cloud service is not rebuilt: each saved game is a file "savedgames/<name>.bin" under
-// Application.persistentDataPath, and every call answers at once. Opening a name opens or creates
+// Application.persistentDataPath; open, commit and read answer on the next frame (the plugin calls back
+// later on the game thread, never inside the call), the picker at once. Opening a name opens or creates
 // the save; CommitUpdate writes its bytes; ReadBinaryData reads them back. The signed-in player is
 // required, and names follow the plugin's rule (1 to 100 of A-Z a-z 0-9 - . _ ~). The save picker
 // selects the first existing save (by name), or a new unnamed save when there is none and creating
@@ -75,6 +76,11 @@ namespace GooglePlayGames.BasicApi.SavedGame
 			return Path.Combine(folder(), metadata.m_filename + ".bin");
 		}
 
+		private static void answer(Action _callback)
+		{
+			Engine.AddPoller(delegate { _callback(); return true; });
+		}
+
 		// Null when the call may go on; else why not.
 		private SavedGameRequestStatus? refusal(ISavedGameMetadata metadata)
 		{
@@ -92,7 +98,7 @@ namespace GooglePlayGames.BasicApi.SavedGame
 			SavedGameRequestStatus? refused = refusal(save);
 			if (refused != null)
 			{
-				callback(refused.Value, null);
+				answer(() => callback(refused.Value, null));
 				return;
 			}
 			try
@@ -104,10 +110,10 @@ namespace GooglePlayGames.BasicApi.SavedGame
 			catch (Exception e)
 			{
 				Debug.LogWarning("Saved game open failed: " + e.Message);
-				callback(SavedGameRequestStatus.InternalError, null);
+				answer(() => callback(SavedGameRequestStatus.InternalError, null));
 				return;
 			}
-			callback(SavedGameRequestStatus.Success, save);
+			answer(() => callback(SavedGameRequestStatus.Success, save));
 		}
 
 		public void CommitUpdate(ISavedGameMetadata metadata, SavedGameMetadataUpdate updateForMetadata, byte[] updatedBinaryData, Action<SavedGameRequestStatus, ISavedGameMetadata> callback)
@@ -117,7 +123,7 @@ namespace GooglePlayGames.BasicApi.SavedGame
 				refused = SavedGameRequestStatus.BadInputError;
 			if (refused != null)
 			{
-				callback(refused.Value, null);
+				answer(() => callback(refused.Value, null));
 				return;
 			}
 			try
@@ -128,10 +134,10 @@ namespace GooglePlayGames.BasicApi.SavedGame
 			catch (Exception e)
 			{
 				Debug.LogWarning("Saved game commit failed: " + e.Message);
-				callback(SavedGameRequestStatus.InternalError, null);
+				answer(() => callback(SavedGameRequestStatus.InternalError, null));
 				return;
 			}
-			callback(SavedGameRequestStatus.Success, metadata);
+			answer(() => callback(SavedGameRequestStatus.Success, metadata));
 		}
 
 		public void ReadBinaryData(ISavedGameMetadata metadata, Action<SavedGameRequestStatus, byte[]> completedCallback)
@@ -139,7 +145,7 @@ namespace GooglePlayGames.BasicApi.SavedGame
 			SavedGameRequestStatus? refused = refusal(metadata);
 			if (refused != null)
 			{
-				completedCallback(refused.Value, null);
+				answer(() => completedCallback(refused.Value, null));
 				return;
 			}
 			byte[] data;
@@ -150,10 +156,10 @@ namespace GooglePlayGames.BasicApi.SavedGame
 			catch (Exception e)
 			{
 				Debug.LogWarning("Saved game read failed: " + e.Message);
-				completedCallback(SavedGameRequestStatus.InternalError, null);
+				answer(() => completedCallback(SavedGameRequestStatus.InternalError, null));
 				return;
 			}
-			completedCallback(SavedGameRequestStatus.Success, data);
+			answer(() => completedCallback(SavedGameRequestStatus.Success, data));
 		}
 
 		public void ShowSelectSavedGameUI(string uiTitle, uint maxDisplayedSavedGames, bool showCreateSaveUI, bool showDeleteSaveUI, Action<SelectUIStatus, ISavedGameMetadata> callback)
