@@ -107,6 +107,9 @@ public class DataManager : StaticObject {
 		g.Set_firstHonIndex(m_baseData.firstHon);
 		g.Set_secondHonIndex(m_baseData.secondHon);
 		g.Set_thirdHonIndex(m_baseData.thirdHon);
+		// Loaded data opens a new session: the lobby's first visit (SceneLobby.Start) grants
+		// the stage-milestone mercenaries once (-1 = nothing loaded yet).
+		g.m_firstLobby = 0;
 
 		m_isLoaded = true;
 	}
