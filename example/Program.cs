@@ -114,6 +114,8 @@ static class Program
 			else if (to.IsEnum) value = Enum.Parse(to, s, true);
 			else if (to == typeof(int) || to == typeof(float) || to == typeof(bool) || to == typeof(long) || to == typeof(double))
 				value = Convert.ChangeType(s, to, CultureInfo.InvariantCulture);
+			else if (to.GetMethod("op_Implicit", new[] { typeof(int) }) != null) // e.g. ObscuredInt
+				value = to.GetMethod("op_Implicit", new[] { typeof(int) }).Invoke(null, new object[] { int.Parse(s, CultureInfo.InvariantCulture) });
 			else return false;
 			return true;
 		}
