@@ -127,6 +127,8 @@ static class Program
 				if (value is UnityEngine.UI.Toggle) ((UnityEngine.UI.Toggle)value).isOn = true;
 				return value != null;
 			}
+			else if (to.GetMethod("op_Implicit", new[] { typeof(int) }) != null) // e.g. ObscuredInt
+				value = to.GetMethod("op_Implicit", new[] { typeof(int) }).Invoke(null, new object[] { int.Parse(s, CultureInfo.InvariantCulture) });
 			else return false;
 			return true;
 		}
