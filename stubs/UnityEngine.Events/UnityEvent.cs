@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Events.UnityAction, UnityAction<T0>, UnityEventBase and UnityEvent (Unity engine):
+// Stand-in for UnityEngine.Events.UnityAction, UnityAction<T0>, UnityEventBase, UnityEvent and UnityEvent<T0> (Unity engine):
 // a listener list invoked in the order the listeners were added.
 using System.Collections.Generic;
 
@@ -23,6 +23,19 @@ namespace UnityEngine.Events
 		public void Invoke()
 		{
 			foreach (UnityAction a in m_listeners.ToArray()) a();
+		}
+	}
+
+	public class UnityEvent<T0> : UnityEventBase
+	{
+		readonly List<UnityAction<T0>> m_listeners = new List<UnityAction<T0>>();
+
+		public void AddListener(UnityAction<T0> call) { if (call != null) m_listeners.Add(call); }
+		public override void RemoveAllListeners() { m_listeners.Clear(); }
+
+		public void Invoke(T0 arg0)
+		{
+			foreach (UnityAction<T0> a in m_listeners.ToArray()) a(arg0);
 		}
 	}
 }
