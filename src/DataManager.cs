@@ -178,9 +178,11 @@ public class DataManager : StaticObject {
 		write_part(KEY_COUPON);
 	}
 
+	// PopupUpgradeRoom calls it after a purchase, which may also use up a material (skill 0).
 	public void save_etc_data6(bool _flag)
 	{
 		write_part(KEY_UPGRADE);
+		write_part(KEY_ITEM);
 	}
 
 	#region cloud

@@ -61,7 +61,7 @@ public class RoomsTests : IDisposable
 		Assert.Empty(m_errors);
 	}
 
-	/// <summary>The player owns exactly these units and items (type, id, level or count, exp).</summary>
+	/// <summary>The player owns exactly these units and items (type, id, level or count, exp), saved.</summary>
 	static void Own(int gold, params (string type, int id, int n, int exp)[] owned)
 	{
 		UserData u = DataManager.instance().m_userData;
@@ -74,6 +74,8 @@ public class RoomsTests : IDisposable
 			else
 				u.m_listItem.Add(new ItemUserData(o.id, o.type, o.n, 0));
 		}
+		u.m_dirty5 = true;
+		DataManager.instance().save_etc();
 		Globals.instance().curGold = gold;
 	}
 
