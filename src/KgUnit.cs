@@ -81,8 +81,11 @@ public class KgUnit : MonoBehaviour
         m_isPaused = false;
         m_unitTimeScale = 1f;
         m_timeScale = KgGameLogic.get_game_speed();
+        // A unit taken from the pool starts at the game's current speed, or paused with the game.
         if (KgGameLogic.is_game_paused())
             pause();
+        else
+            _set_speed(m_timeScale);
     }
 
     protected virtual void disable_unit()

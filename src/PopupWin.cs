@@ -2,7 +2,8 @@ using System.Collections.Generic;
 using UnityEngine;
 
 // "popupWin": the stars won and the rewards granted (KgGameLogic.co_finalize_game_play leaves
-// them in m_cntClearStar and the reward lists); then back to the lobby or the same stage again.
+// them in m_cntClearStar, the reward lists and m_rewardRate, at which the random rewards were
+// granted); then back to the lobby or the same stage again.
 public class PopupWin : PopupBase
 {
     public GameObject[] m_stars = null;
@@ -21,19 +22,21 @@ public class PopupWin : PopupBase
             Destroy(m_cards[i]);
         m_cards.Clear();
         m_rewardCard.gameObject.SetActive(false);
-        add_cards(logic.m_firstRewards);
-        add_cards(logic.m_defaultRewards);
-        add_cards(logic.m_randomRewards);
+        add_cards(logic.m_firstRewards, 1f);
+        add_cards(logic.m_defaultRewards, 1f);
+        add_cards(logic.m_randomRewards, logic.m_rewardRate);
     }
 
-    void add_cards(List<ItemUserData> _items)
+    // Counts as UserData.add_item grants them at the rate.
+    void add_cards(List<ItemUserData> _items, float _rate)
     {
         for (int i = 0; _items != null && i < _items.Count; i++)
         {
             GameObject card = Instantiate(m_rewardCard.gameObject);
             card.transform.SetParent(m_rewardCard.transform.parent, false);
             card.SetActive(true);
-            card.GetComponent<ItemCard>().init(_items[i]);
+            int count = (int)System.Math.Round((int)_items[i].cnt * _rate, System.MidpointRounding.AwayFromZero);
+            card.GetComponent<ItemCard>().init(new ItemUserData(_items[i].id, _items[i].type, count, 0));
             m_cards.Add(card);
         }
     }

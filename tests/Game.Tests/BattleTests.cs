@@ -1,0 +1,376 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+// The battle (issue 10): start, towers, waves, win and lose, through KgGameLogic and ScenePlay as the "play"
+// scene of the example joins them, on the map and level BattleWorld hands in.
+public class BattleTests : IDisposable
+{
+	readonly List<string> m_errors = new List<string>();
+
+	public BattleTests()
+	{
+		EngineHost.log += on_log;
+	}
+
+	void on_log(string line)
+	{
+		if (line.StartsWith("Error")) m_errors.Add(line);
+	}
+
+	public void Dispose()
+	{
+		EngineHost.log -= on_log;
+		BattleWorld.Leave();
+	}
+
+	[Fact]
+	public void Start_places_hero_1_the_start_button_and_portal_and_waits_for_the_first_wave()
+	{
+		KgGameLogic logic = BattleWorld.Start(BattleWorld.Level(10, 300, BattleWorld.Wave(1, "mon1"), BattleWorld.Wave(1, "mon1", "mon1")));
+		Assert.Empty(m_errors);
+		Assert.Equal(10, (int)logic.m_curGameLife);
+		Assert.Equal(300, (int)logic.get_game_gold());
+		Assert.Equal("10", logic.m_scenePlay.m_stageLife.text);
+
+		HeroProc hero = logic.m_curHero.GetComponent<HeroProc>();
+		Assert.True(hero.gameObject.activeInHierarchy);
+		Assert.Equal(BattleWorld.HERO * 1.25f, hero.transform.localPosition);
+		Assert.Contains(hero, HeroProc.s_listHero);
+
+		// A start button and a portal per path; the button of path 1, which the first wave takes, shows.
+		Assert.Equal(2, logic.m_listStart.Count);
+		FollowButton start = logic.m_listStart[0];
+		Assert.True(start.gameObject.activeSelf);
+		Assert.False(logic.m_listStart[1].gameObject.activeSelf);
+		Assert.True(start.GetComponent<UnityEngine.UI.Button>().interactable);
+		GameObject portal = logic.m_listPortal[0];
+		Assert.Equal(logic.m_mapCanvas.transform.Find("imgBG/path1/0").position, portal.transform.position);
+		Assert.False(portal.activeSelf);
+
+		// No countdown before the first wave: it waits for the start button.
+		EngineHost.Run(30f);
+		Assert.Equal(0, (int)logic.m_idCurWave);
+		Assert.Empty(BattleWorld.Monsters());
+		Assert.True(start.gameObject.activeSelf);
+		Assert.Empty(m_errors);
+	}
+
+	[Fact]
+	public void Towers_build_for_their_gold_upgrade_reopen_a_closed_site_and_need_the_gold()
+	{
+		_StageLevel level = BattleWorld.Level(10, 300, BattleWorld.Wave(1, "mon1"));
+		level.closedSite.Add(new _StageClosedSite { id = 2, price = 50 });
+		KgGameLogic logic = BattleWorld.Start(level);
+		ScenePlay play = logic.m_scenePlay;
+		PopupManager popups = PopupManager.instance();
+
+		// A tap on site 1 opens the build menu; the first tap on a tower shows its range, the second builds it.
+		BattleWorld.Site(1).onClick.Invoke();
+		Assert.Equal(play.m_popupTowerBuild.gameObject, popups.curPopup);
+		play.m_popupTowerBuild.on_btn_build("AT_1");
+		Assert.Empty(Agent.s_listTower);
+		play.m_popupTowerBuild.on_btn_build("AT_1");
+		Assert.Null(popups.curPopup);
+		Assert.Equal(230, (int)logic.get_game_gold());
+		ArcherTower archer = Assert.IsType<ArcherTower>(Assert.Single(Agent.s_listTower));
+		Assert.Equal("AT_1", archer.m_strDataKey);
+		Assert.Equal(BattleWorld.Site(1).transform.position, archer.transform.position);
+		Assert.False(BattleWorld.Site(1).enabled);
+
+		// The tower's own button opens its menu: the next grade for its price, on the same site.
+		archer.m_btnTower.onClick.Invoke();
+		Assert.Equal(play.m_popupTowerUpgrade.gameObject, popups.curPopup);
+		play.m_popupTowerUpgrade.on_btn_upgrade();
+		EngineHost.Step();
+		Assert.Equal(120, (int)logic.get_game_gold());
+		Agent upgraded = Assert.Single(Agent.s_listTower);
+		Assert.Equal("AT_2", upgraded.m_strDataKey);
+		Assert.Equal(BattleWorld.Site(1).transform.position, upgraded.transform.position);
+		Assert.Equal(1, upgraded.get_id_site());
+
+		// Site 2 is closed: its menu reopens it for the stage's price.
+		Assert.False(PopupTowerRepair.s_openedSite[1]);
+		BattleWorld.Site(2).onClick.Invoke();
+		Assert.Equal(play.m_popupTowerRepair.gameObject, popups.curPopup);
+		play.m_popupTowerRepair.on_btn_repair();
+		Assert.True(PopupTowerRepair.s_openedSite[1]);
+		Assert.Equal(70, (int)logic.get_game_gold());
+
+		// Now it takes a tower, but 70 gold does not pay for a cannon (90).
+		BattleWorld.Site(2).onClick.Invoke();
+		Assert.Equal(play.m_popupTowerBuild.gameObject, popups.curPopup);
+		play.m_popupTowerBuild.on_btn_build("CT_1");
+		play.m_popupTowerBuild.on_btn_build("CT_1");
+		EngineHost.Step();
+		Assert.Equal(70, (int)logic.get_game_gold());
+		Assert.Single(Agent.s_listTower);
+		Assert.True(BattleWorld.Site(2).enabled);
+		Assert.Empty(m_errors);
+	}
+
+	// A tap on the site, then on the tower twice (range, then build).
+	static Agent Build(ScenePlay play, int site, string key)
+	{
+		BattleWorld.Site(site).onClick.Invoke();
+		play.m_popupTowerBuild.on_btn_build(key);
+		play.m_popupTowerBuild.on_btn_build(key);
+		return Agent.s_listTower[Agent.s_listTower.Count - 1];
+	}
+
+	[Fact]
+	public void A_wave_called_early_pays_a_bonus_its_monsters_walk_die_to_a_tower_for_gold_or_take_lives()
+	{
+		KgGameLogic logic = BattleWorld.Start(BattleWorld.Level(10, 300, BattleWorld.Wave(1, "mon1").OnPath(2, "mon1"), BattleWorld.Wave(1, "mon1")));
+		ScenePlay play = logic.m_scenePlay;
+		Agent tower = Build(play, 1, "AT_1");
+		FollowButton start = logic.m_listStart[0];
+
+		start.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+		EngineHost.Step(2);
+		Assert.Equal(1, (int)logic.m_idCurWave);
+		Assert.Equal("1/2", play.m_waveCount.text);
+		Assert.True(logic.m_listPortal[0].activeSelf);
+		List<MonProc> wave1 = BattleWorld.Monsters();
+		Assert.Equal(new[] { 1, 2 }, wave1.ConvertAll(m => m.m_idPath));
+		// They walk from their path's start at their speed (mon1: 45 a second), near the path's line (path 2:
+		// y = -280 x 1.25; the waypoints are jittered).
+		Vector3 from = wave1[1].transform.localPosition;
+		Assert.InRange(from.x, -520f, -480f);
+		EngineHost.Run(2f);
+		Vector3 to = wave1[1].transform.localPosition;
+		Assert.InRange(Vector2.Distance(from, to), 89f, 91f);
+		Assert.InRange(to.y, -350f - 45f, -350f + 45f);
+
+		// The next wave counts down; called early, it pays 3 gold a second for the time left of the 20.
+		Assert.True(EngineHost.RunUntil(() => start.gameObject.activeSelf, 3f));
+		EngineHost.Run(3f);
+		UnityEngine.UI.Image countdown = start.transform.Find("imgDisabled").GetComponent<UnityEngine.UI.Image>();
+		int bonus = (int)(countdown.fillAmount * 3f * 20f);
+		Assert.InRange(bonus, 49, 51);
+		start.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+		EngineHost.Run(1.2f);
+		Assert.Equal(230 + bonus, (int)logic.get_game_gold());
+		Assert.Equal(2, (int)logic.m_idCurWave);
+
+		// The archer kills both monsters of path 1, each paying its reward (mon1: 6); path 2 has no tower, so
+		// its monster reaches the goal and takes its life.
+		Assert.True(EngineHost.RunUntil(() => BattleWorld.Monsters().Count == 0, 40f));
+		EngineHost.Run(1.5f);
+		Assert.Equal(230 + bonus + 12, (int)logic.get_game_gold());
+		Assert.Equal(2, (int)logic.m_killedLife);
+		Assert.Equal(2 * 6, tower.m_nExp);
+		Assert.Equal(9, (int)logic.m_curGameLife);
+		Assert.Equal("9", play.m_stageLife.text);
+		Assert.Empty(m_errors);
+	}
+
+	[Fact]
+	public void Winning_the_last_wave_gives_stars_by_lives_left_saves_them_and_the_rewards_then_the_lobby()
+	{
+		// Two waves of one monster each on path 2, where no tower stands: 8 of 10 lives are left, which is
+		// star2 (8) but not star3 (10): 2 stars.
+		_StageLevel level = BattleWorld.Level(10, 300, BattleWorld.Wave(2, "mon1"), BattleWorld.Wave(2, "mon1"));
+		level.star2 = 8;
+		level.firstReward.subItem = new List<_SubReward> { new _SubReward { type = "Money", id = 1, count = 100 }, new _SubReward { type = "Food", id = 5, count = 4 } };
+		level.randomReward.subItem.Add(new _SubReward { type = "Food", id = 5, count = 10 });
+		List<_DataIC> stages = DataManager.instance().m_userData.m_listClearedStage;
+		stages.Clear();
+		stages.Add(new _DataIC { id = 1, cnt = 3 });
+		stages.Add(new _DataIC { id = 2, cnt = 3 });
+		Globals g = Globals.instance();
+		int gold = g.curGold;
+		int food = (int)DataManager.instance().m_userData.find_item(5, "Food", true).cnt;
+		PlayerPrefs.SetInt("star_rating", 0);
+
+		KgGameLogic logic = BattleWorld.Start(level);
+		ScenePlay play = logic.m_scenePlay;
+		logic.m_listStart[1].GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+		Assert.True(EngineHost.RunUntil(() => PopupManager.instance().curPopup == play.m_popupWin, 70f));
+		Assert.Equal(2, (int)logic.m_idCurWave);
+		Assert.Equal(8, (int)logic.m_curGameLife);
+		Assert.Equal(2, (int)logic.m_cntClearStar);
+		Assert.True(KgGameLogic.s_isGameOver);
+
+		// The popup shows 2 stars and the rewards: the first clear's, and the random one at 0.7 for 2 stars.
+		PopupWin win = play.m_popupWin.GetComponent<PopupWin>();
+		Assert.Equal(new[] { true, true, false }, Array.ConvertAll(win.m_stars, s => s.activeSelf));
+		Transform cards = win.m_rewardCard.transform.parent;
+		Assert.Equal(4, cards.childCount);
+		Assert.Equal("x100", cards.GetChild(1).GetComponent<ItemCard>().m_count.text);
+		Assert.Equal("x7", cards.GetChild(3).GetComponent<ItemCard>().m_count.text);
+
+		// Stars and rewards are saved.
+		DataManager.instance().load_data();
+		Assert.Equal(2, g.get_clear_state_star(BattleWorld.STAGE));
+		Assert.Equal(gold + 100, (int)g.curGold);
+		Assert.Equal(food + 4 + 7, (int)DataManager.instance().m_userData.find_item(5, "Food", false).cnt);
+		Assert.True(g.m_isWinBattle);
+
+		// Back in the lobby, a won battle asks for a rating.
+		win.on_btn_lobby();
+		Assert.True(EngineHost.RunUntil(() => SceneLobby.instance() != null && PopupManager.instance().curPopup != null, 5f));
+		Assert.Equal("popupStarRating", PopupManager.instance().curPopup.name);
+		Assert.Empty(m_errors);
+	}
+
+	[Fact]
+	public void Losing_the_last_life_stops_the_game_shows_the_lose_popup_and_records_the_infinity_best()
+	{
+		// Infinity mode, 1 life: the archer kills the monster of path 1 (score: its life), then the one of path 2
+		// reaches the goal.
+		Dictionary<string, CodeStage.AntiCheat.ObscuredTypes.ObscuredString> coupons = DataManager.instance().m_userData.m_coupon;
+		coupons.Remove("infinity_wave");
+		coupons["infinity_score"] = "0";
+		KgGameLogic logic = BattleWorld.Start(BattleWorld.Level(1, 300, BattleWorld.Wave(1, "mon1").OnPath(2, "mon1"), BattleWorld.Wave(1, "mon1")), mode: "infinity");
+		ScenePlay play = logic.m_scenePlay;
+		Build(play, 1, "AT_1");
+		logic.m_listStart[0].GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+		Assert.True(EngineHost.RunUntil(() => PopupManager.instance().curPopup == play.m_popupLose, 40f));
+		Assert.Equal(0, (int)logic.m_curGameLife);
+		Assert.Equal(1, (int)logic.m_killedLife);
+		Assert.True(KgGameLogic.s_isGameOver);
+		Assert.True(KgGameLogic.is_game_paused());
+
+		// The game stands still: no next wave, no step.
+		List<Vector3> at = BattleWorld.Monsters().ConvertAll(m => m.transform.localPosition);
+		EngineHost.Run(40f);
+		Assert.Equal(1, (int)logic.m_idCurWave);
+		Assert.Equal(at, BattleWorld.Monsters().ConvertAll(m => m.transform.localPosition));
+
+		PopupLose lose = play.m_popupLose.GetComponent<PopupLose>();
+		Assert.Equal("1", lose.m_txtWave.text);
+		Assert.True(lose.m_txtScore.gameObject.activeSelf);
+		Assert.Equal("1", lose.m_txtScore.text);
+		DataManager.instance().load_data();
+		coupons = DataManager.instance().m_userData.m_coupon;
+		Assert.Equal("1", (string)coupons["infinity_wave"]);
+		Assert.Equal("1", (string)coupons["infinity_score"]);
+
+		// Retry plays the level again.
+		lose.on_btn_retry();
+		Assert.True(EngineHost.RunUntil(() => KgGameLogic.instance() != logic && KgGameLogic.instance() != null && KgGameLogic.instance().m_bAwakeFinished, 10f));
+		Assert.Equal(1, (int)KgGameLogic.instance().m_curGameLife);
+		Assert.False(KgGameLogic.is_game_paused());
+		Assert.False(KgGameLogic.s_isGameOver);
+		Assert.Empty(m_errors);
+	}
+
+	// ---- rules the jobs rest on ----------------------------------------------------------------------------
+
+	static MonProc FirstMonster(KgGameLogic logic)
+	{
+		logic.m_listStart[0].GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+		EngineHost.Step(2);
+		return BattleWorld.Monsters()[0];
+	}
+
+	[Fact]
+	public void Damage_shows_on_the_bar_death_pays_and_pools_the_monster_and_a_hero_revives()
+	{
+		KgGameLogic logic = BattleWorld.Start(BattleWorld.Level(10, 300, BattleWorld.Wave(1, "mon1")));
+		MonProc mon = FirstMonster(logic);
+		// Story difficulty: hp x 0.75.
+		float hp = mon.get_max_hp();
+		Assert.Equal(60f * 0.75f, hp);
+		Assert.True(mon.damage(null, hp / 2f));
+		Assert.Equal(hp / 2f, mon.get_hp());
+		Assert.True(mon.m_progBG.parent.gameObject.activeSelf);
+		Assert.Equal(0.5f, mon.m_progBG.GetComponent<UnityEngine.UI.Image>().fillAmount);
+
+		Assert.True(mon.damage(null, hp));
+		Assert.True(mon.is_dead());
+		Assert.DoesNotContain(mon, MonProc.s_listMonster);
+		Assert.False(mon.damage(null, 1f));
+		EngineHost.Run(1.5f);
+		Assert.Equal(306, (int)logic.get_game_gold());
+		Assert.Equal(1, (int)logic.m_killedLife);
+		Assert.False(mon.gameObject.activeSelf);
+		Assert.Equal(PrefabPool.instance().transform, mon.transform.parent);
+
+		// A hero lies dead for its revive time, then stands again at full hp where it was sent.
+		HeroProc hero = logic.m_curHero.GetComponent<HeroProc>();
+		hero.damage(null, hero.get_max_hp());
+		EngineHost.Step();
+		Assert.True(hero.is_dead());
+		Assert.DoesNotContain(hero, HeroProc.s_listHero);
+		Assert.False(hero.m_btnUI.interactable);
+		EngineHost.Run(hero.m_reviveTime - 0.5f);
+		Assert.True(hero.is_dead());
+		EngineHost.Run(1f);
+		Assert.False(hero.is_dead());
+		Assert.Equal(hero.get_max_hp(), hero.get_hp());
+		Assert.Equal(BattleWorld.HERO * 1.25f, hero.transform.localPosition);
+		Assert.Contains(hero, HeroProc.s_listHero);
+		Assert.True(hero.m_btnUI.interactable);
+		Assert.Empty(m_errors);
+	}
+
+	[Fact]
+	public void Game_speed_pause_and_stun_reach_the_monsters_and_the_arrows()
+	{
+		KgGameLogic logic = BattleWorld.Start(BattleWorld.Level(10, 300, BattleWorld.Wave(1, "mon2")));
+		ScenePlay play = logic.m_scenePlay;
+		// Speed 3 is 2.5 times: units that come in take it (their animations too); mon2 walks 40 x 2.5 a second.
+		logic.set_game_speed(3);
+		Agent tower = Build(play, 1, "AT_1");
+		MonProc mon = FirstMonster(logic);
+		Assert.Equal(2.5f, mon.timeScale);
+		Assert.Equal(2.5f, mon.m_skeletonUnit.timeScale);
+		Assert.Equal(2.5f, tower.m_skeletonUnit.timeScale);
+		Vector3 from = mon.transform.localPosition;
+		EngineHost.Run(1f);
+		Assert.InRange(Vector2.Distance(from, mon.transform.localPosition), 98f, 102f);
+
+		// The pause popup holds the monster and the arrows in flight; closing it goes on at the same speed.
+		Assert.True(EngineHost.RunUntil(() => logic.m_rootBattle.GetComponentsInChildren<BltArrow>().Length > 0, 10f));
+		BltArrow arrow = logic.m_rootBattle.GetComponentsInChildren<BltArrow>()[0];
+		play.on_btn_game_pause();
+		PopupPause pause = play.m_canvasPopup.transform.Find("popupPause").GetComponent<PopupPause>();
+		Assert.Equal(pause.gameObject, PopupManager.instance().curPopup);
+		Assert.True(KgGameLogic.is_game_paused());
+		Assert.True(mon.is_paused() && arrow.is_paused());
+		from = mon.transform.localPosition;
+		Vector3 arrowAt = arrow.transform.localPosition;
+		EngineHost.Run(2f);
+		Assert.Equal(from, mon.transform.localPosition);
+		Assert.Equal(arrowAt, arrow.transform.localPosition);
+		pause.on_btn_resume();
+		Assert.False(KgGameLogic.is_game_paused() || mon.is_paused() || arrow.is_paused());
+		EngineHost.Run(0.5f);
+		Assert.InRange(Vector2.Distance(from, mon.transform.localPosition), 48f, 52f);
+
+		// A stun holds the monster for its time (game time, 2.5 times as fast), through a pause and resume.
+		mon.StartCoroutine(mon.co_stun(2.5f));
+		EngineHost.Step();
+		from = mon.transform.localPosition;
+		logic.pause();
+		logic.resume();
+		Assert.True(mon.is_paused());
+		EngineHost.Run(0.8f);
+		Assert.Equal(from, mon.transform.localPosition);
+		EngineHost.Run(0.4f);
+		Assert.False(mon.is_paused());
+		Assert.NotEqual(from, mon.transform.localPosition);
+		Assert.Empty(m_errors);
+	}
+
+	[Fact]
+	public void A_stage_event_sends_a_monster_onto_another_path_when_one_passes_its_waypoint()
+	{
+		_StageLevel level = BattleWorld.Level(10, 300, BattleWorld.Wave(1, "mon1"));
+		level.listEvents.Add(new _StageEvent { id_src_path = 1, idx_event_point = 1, id_dest_path = 2, strEventMonId = "mon2" });
+		KgGameLogic logic = BattleWorld.Start(level);
+		MonProc mon = FirstMonster(logic);
+		Assert.True(EngineHost.RunUntil(() => BattleWorld.Monsters().Count == 2, 15f));
+		// mon1 has just reached waypoint 1 of path 1 (x 0); mon2 starts at the start of path 2.
+		Assert.InRange(mon.transform.localPosition.x, -25f, 25f);
+		MonProc sent = BattleWorld.Monsters()[1];
+		Assert.Equal("mon2", sent.m_strDataKey);
+		Assert.Equal(2, sent.m_idPath);
+		Assert.InRange(sent.transform.localPosition.x, -520f, -480f);
+		Assert.InRange(sent.transform.localPosition.y, -350f - 45f, -350f + 45f);
+		Assert.Empty(m_errors);
+	}
+}
