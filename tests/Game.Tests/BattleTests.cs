@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 // The battle (issue 10): start, towers, waves, win and lose, through KgGameLogic and ScenePlay as the "play"
@@ -25,6 +26,11 @@ public class BattleTests : IDisposable
 		BattleWorld.Leave();
 	}
 
+	static void Tap(Component button)
+	{
+		button.GetComponent<Button>().onClick.Invoke();
+	}
+
 	[Fact]
 	public void Start_places_hero_1_the_start_button_and_portal_and_waits_for_the_first_wave()
 	{
@@ -44,7 +50,7 @@ public class BattleTests : IDisposable
 		FollowButton start = logic.m_listStart[0];
 		Assert.True(start.gameObject.activeSelf);
 		Assert.False(logic.m_listStart[1].gameObject.activeSelf);
-		Assert.True(start.GetComponent<UnityEngine.UI.Button>().interactable);
+		Assert.True(start.GetComponent<Button>().interactable);
 		GameObject portal = logic.m_listPortal[0];
 		Assert.Equal(logic.m_mapCanvas.transform.Find("imgBG/path1/0").position, portal.transform.position);
 		Assert.False(portal.activeSelf);
@@ -67,7 +73,7 @@ public class BattleTests : IDisposable
 		PopupManager popups = PopupManager.instance();
 
 		// A tap on site 1 opens the build menu; the first tap on a tower shows its range, the second builds it.
-		BattleWorld.Site(1).onClick.Invoke();
+		Tap(BattleWorld.Site(1));
 		Assert.Equal(play.m_popupTowerBuild.gameObject, popups.curPopup);
 		play.m_popupTowerBuild.on_btn_build("AT_1");
 		Assert.Empty(Agent.s_listTower);
@@ -80,7 +86,7 @@ public class BattleTests : IDisposable
 		Assert.False(BattleWorld.Site(1).enabled);
 
 		// The tower's own button opens its menu: the next grade for its price, on the same site.
-		archer.m_btnTower.onClick.Invoke();
+		Tap(archer.m_btnTower);
 		Assert.Equal(play.m_popupTowerUpgrade.gameObject, popups.curPopup);
 		play.m_popupTowerUpgrade.on_btn_upgrade();
 		EngineHost.Step();
@@ -92,14 +98,14 @@ public class BattleTests : IDisposable
 
 		// Site 2 is closed: its menu reopens it for the stage's price.
 		Assert.False(PopupTowerRepair.s_openedSite[1]);
-		BattleWorld.Site(2).onClick.Invoke();
+		Tap(BattleWorld.Site(2));
 		Assert.Equal(play.m_popupTowerRepair.gameObject, popups.curPopup);
 		play.m_popupTowerRepair.on_btn_repair();
 		Assert.True(PopupTowerRepair.s_openedSite[1]);
 		Assert.Equal(70, (int)logic.get_game_gold());
 
 		// Now it takes a tower, but 70 gold does not pay for a cannon (90).
-		BattleWorld.Site(2).onClick.Invoke();
+		Tap(BattleWorld.Site(2));
 		Assert.Equal(play.m_popupTowerBuild.gameObject, popups.curPopup);
 		play.m_popupTowerBuild.on_btn_build("CT_1");
 		play.m_popupTowerBuild.on_btn_build("CT_1");
@@ -113,7 +119,7 @@ public class BattleTests : IDisposable
 	// A tap on the site, then on the tower twice (range, then build).
 	static Agent Build(ScenePlay play, int site, string key)
 	{
-		BattleWorld.Site(site).onClick.Invoke();
+		Tap(BattleWorld.Site(site));
 		play.m_popupTowerBuild.on_btn_build(key);
 		play.m_popupTowerBuild.on_btn_build(key);
 		return Agent.s_listTower[Agent.s_listTower.Count - 1];
@@ -127,7 +133,7 @@ public class BattleTests : IDisposable
 		Agent tower = Build(play, 1, "AT_1");
 		FollowButton start = logic.m_listStart[0];
 
-		start.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+		Tap(start);
 		EngineHost.Step(2);
 		Assert.Equal(1, (int)logic.m_idCurWave);
 		Assert.Equal("1/2", play.m_waveCount.text);
@@ -146,10 +152,10 @@ public class BattleTests : IDisposable
 		// The next wave counts down; called early, it pays 3 gold a second for the time left of the 20.
 		Assert.True(EngineHost.RunUntil(() => start.gameObject.activeSelf, 3f));
 		EngineHost.Run(3f);
-		UnityEngine.UI.Image countdown = start.transform.Find("imgDisabled").GetComponent<UnityEngine.UI.Image>();
+		Image countdown = start.transform.Find("imgDisabled").GetComponent<Image>();
 		int bonus = (int)(countdown.fillAmount * 3f * 20f);
 		Assert.InRange(bonus, 49, 51);
-		start.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+		Tap(start);
 		EngineHost.Run(1.2f);
 		Assert.Equal(230 + bonus, (int)logic.get_game_gold());
 		Assert.Equal(2, (int)logic.m_idCurWave);
@@ -186,7 +192,7 @@ public class BattleTests : IDisposable
 
 		KgGameLogic logic = BattleWorld.Start(level);
 		ScenePlay play = logic.m_scenePlay;
-		logic.m_listStart[1].GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+		Tap(logic.m_listStart[1]);
 		Assert.True(EngineHost.RunUntil(() => PopupManager.instance().curPopup == play.m_popupWin, 70f));
 		Assert.Equal(2, (int)logic.m_idCurWave);
 		Assert.Equal(8, (int)logic.m_curGameLife);
@@ -226,7 +232,7 @@ public class BattleTests : IDisposable
 		KgGameLogic logic = BattleWorld.Start(BattleWorld.Level(1, 300, BattleWorld.Wave(1, "mon1").OnPath(2, "mon1"), BattleWorld.Wave(1, "mon1")), mode: "infinity");
 		ScenePlay play = logic.m_scenePlay;
 		Build(play, 1, "AT_1");
-		logic.m_listStart[0].GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+		Tap(logic.m_listStart[0]);
 		Assert.True(EngineHost.RunUntil(() => PopupManager.instance().curPopup == play.m_popupLose, 40f));
 		Assert.Equal(0, (int)logic.m_curGameLife);
 		Assert.Equal(1, (int)logic.m_killedLife);
@@ -261,7 +267,7 @@ public class BattleTests : IDisposable
 
 	static MonProc FirstMonster(KgGameLogic logic)
 	{
-		logic.m_listStart[0].GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+		Tap(logic.m_listStart[0]);
 		EngineHost.Step(2);
 		return BattleWorld.Monsters()[0];
 	}
@@ -277,7 +283,7 @@ public class BattleTests : IDisposable
 		Assert.True(mon.damage(null, hp / 2f));
 		Assert.Equal(hp / 2f, mon.get_hp());
 		Assert.True(mon.m_progBG.parent.gameObject.activeSelf);
-		Assert.Equal(0.5f, mon.m_progBG.GetComponent<UnityEngine.UI.Image>().fillAmount);
+		Assert.Equal(0.5f, mon.m_progBG.GetComponent<Image>().fillAmount);
 
 		Assert.True(mon.damage(null, hp));
 		Assert.True(mon.is_dead());

@@ -12,10 +12,11 @@ using UnityEngine.UI;
 public static class BattleWorld
 {
 	// The map in map units; the battle shows it 1.25 times larger (battle-local point = map point x 1.25).
-	// Two paths from left to right, three waypoints each.
+	// Two paths from left to right, three waypoints each (none at the origin, which Agent's path search takes
+	// for "no point").
 	public static readonly Vector3[][] PATHS =
 	{
-		new[] { new Vector3(-400f, 0f), new Vector3(0f, 0f), new Vector3(400f, 0f) },
+		new[] { new Vector3(-400f, 8f), new Vector3(0f, 8f), new Vector3(400f, 8f) },
 		new[] { new Vector3(-400f, -280f), new Vector3(0f, -280f), new Vector3(400f, -280f) },
 	};
 	// btnSite1 covers the middle of path 1 within an archer's range; btnSite2 reaches no path.
@@ -124,16 +125,9 @@ public static class BattleWorld
 		GameObject hero = Unit("avatar/Warrior/hero1", typeof(HeroProc), typeof(AStar));
 		Child(hero, "btnSelect", typeof(Image), typeof(Button));
 		prefabs.Add(hero);
-		for (int grade = 1; grade <= 2; grade++)
-		{
-			prefabs.Add(Tower("tower/AT_" + grade, typeof(ArcherTower)));
-			prefabs.Add(Tower("tower/CT_" + grade, typeof(CannonTower)));
-			prefabs.Add(Tower("tower/MT_" + grade, typeof(MagicTower)));
-			prefabs.Add(Tower("tower/BT_" + grade, typeof(BarrackTower)));
-			prefabs.Add(Unit("avatar/Warrior/war" + grade, typeof(WarriorProc)));
-			prefabs.Add(Asset("prefab/Bullet/blt_bomb_" + grade, typeof(BltBomb)));
-			prefabs.Add(Asset("prefab/Bullet/blt_magic_" + grade, typeof(BltMagic)));
-		}
+		prefabs.Add(Tower("tower/AT_1", typeof(ArcherTower)));
+		prefabs.Add(Tower("tower/AT_2", typeof(ArcherTower)));
+		prefabs.Add(Tower("tower/CT_1", typeof(CannonTower)));
 		prefabs.Add(Asset("prefab/Bullet/blt_arrow_1", typeof(BltArrow)));
 		foreach (GameObject prefab in prefabs)
 			EngineHost.FillBlanks(prefab);
