@@ -103,7 +103,8 @@ public static class PlayScene
 	// The in-battle item book: its button and the list, whose first row is the template of every row.
 	static void ItemBook(ScenePlay play)
 	{
-		play.m_btnItemBook = Slot(HUD + "btnItemBook", typeof(Toggle));
+		play.m_btnItemBook = Node(HUD + "btnItemBook", typeof(Toggle)).transform;
+		Node(HUD + "btnItemBook/imgLock");
 		DynamicScrollView list = Hidden(HUD + "ItemBook", typeof(DynamicScrollView)).GetComponent<DynamicScrollView>();
 		play.m_inventory = list;
 		Node(HUD + "ItemBook/Image_GemBG");
