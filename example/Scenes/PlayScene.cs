@@ -52,6 +52,7 @@ public static class PlayScene
 		Slots(play);
 		Heroes(play);
 		ItemBook(play);
+		Controls(play, logic);
 
 		Pause();
 		TowerBuild();
@@ -117,6 +118,44 @@ public static class PlayScene
 		Node(row + "/imgIcon/imgX");
 		Node(row + "/imgIcon/imgNumBG/RawImage", typeof(RawImage));
 		Node(row + "/imgIcon/imgNumBG/txtVal", typeof(Text));
+	}
+
+	// What the controls show while they wait or work: the X that cancels a slot or hero waiting for its tap on
+	// the map, the soul slots and their energy bar, the freeze overlay and the mega bomb.
+	static void Controls(ScenePlay play, KgGameLogic logic)
+	{
+		play.m_btnSlot1X = Hidden(HUD + "btnSlot1/btnX", typeof(Button)).transform;
+		play.m_btnSlot2X = Hidden(HUD + "btnSlot2/btnX", typeof(Button)).transform;
+		play.m_btnHero1X = Hidden(HUD + "btnHero1/btnX", typeof(Button)).transform;
+		play.m_btnActive1X = Hidden(HUD + "btnActive1Root/btnX", typeof(Button)).transform;
+		play.m_btnHero2X = Hidden(HUD + "btnHero2/btnX", typeof(Button)).transform;
+		play.m_btnActive2X = Hidden(HUD + "btnActive2Root/btnX", typeof(Button)).transform;
+		play.m_game_speed = Node(HUD + "btnSpeed/Text_Speed", typeof(Text)).GetComponent<Text>();
+
+		// One slot per soul the lobby can choose (Globals.get_hon_index 0..2), each a button with its parts.
+		play.m_honSlot = new HonSlot[3];
+		for (int i = 0; i < play.m_honSlot.Length; i++)
+		{
+			string slot = HUD + "btnSummonHon/slots/slot" + (i + 1);
+			HonSlot hon = Node(slot, typeof(HonSlot), typeof(Button)).GetComponent<HonSlot>();
+			hon.m_icon = Node(slot + "/icon", typeof(RawImage)).GetComponent<RawImage>();
+			hon.m_txtCost = Node(slot + "/txtCost", typeof(Text)).GetComponent<Text>();
+			hon.m_txtCount = Node(slot + "/txtCount", typeof(Text)).GetComponent<Text>();
+			hon.m_lock = Node(slot + "/imgLock");
+			play.m_honSlot[i] = hon;
+		}
+		// on_btn_update_hon shows the bar's parent.
+		play.m_sliderHonCost = Node(HUD + "btnSummonHon/energy/slider", typeof(Slider)).GetComponent<Slider>();
+		play.m_txtHonCost = Node(HUD + "btnSummonHon/energy/txtCost", typeof(Text)).GetComponent<Text>();
+		play.m_spineHonCost = Node(HUD + "btnSummonHon/energy/spinePoint", typeof(SkeletonGraphic)).GetComponent<SkeletonGraphic>();
+
+		// The freeze item's overlay with its four ice pictures, and the snow.
+		logic.m_iceBG = Hidden("Canvas/imgIce", typeof(Image)).GetComponent<Image>();
+		foreach (string raw in new[] { "Right/Raw1", "Right/Raw3", "Left/Raw2", "Left/Raw3" })
+			Node("Canvas/imgIce/" + raw, typeof(RawImage));
+		logic.m_snowParticle = Hidden("Canvas/snow");
+		// The mega bomb falls from the top of the screen.
+		logic.m_btnMegaBomb = Hidden("Canvas/imgMegaBomb", typeof(Image)).transform;
 	}
 
 	static void Pause()

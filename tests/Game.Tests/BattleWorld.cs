@@ -24,7 +24,8 @@ public static class BattleWorld
 	// Where hero 1 stands: out of reach of both paths.
 	public static readonly Vector3 HERO = new Vector3(0f, 200f);
 	public const int STAGE = 3;
-	public static readonly string[] MONSTERS = { "mon1", "mon2" };
+	// mon20 (525 hp in story mode) outlasts a bomb or a thunderbolt.
+	public static readonly string[] MONSTERS = { "mon1", "mon2", "mon20" };
 
 	static bool s_registered;
 
@@ -129,6 +130,11 @@ public static class BattleWorld
 		prefabs.Add(Tower("tower/AT_2", typeof(ArcherTower)));
 		prefabs.Add(Tower("tower/CT_1", typeof(CannonTower)));
 		prefabs.Add(Asset("prefab/Bullet/blt_arrow_1", typeof(BltArrow)));
+		// The controls: mercenary 1 with its summon effect, the super bomb's bombs and the thrown bomb.
+		prefabs.Add(Unit("avatar/Warrior/mer1", typeof(MercenaryProc)));
+		prefabs.Add(Asset("prefab/Bullet/blt_super_bomb", typeof(BltBomb)));
+		Asset("avatar/Warrior/EFF_SummonMercenary", typeof(SkeletonAnimation), typeof(MeshRenderer));
+		Asset("prefab/Bullet/sprBigBomb", typeof(SpriteRenderer));
 		foreach (GameObject prefab in prefabs)
 			EngineHost.FillBlanks(prefab);
 
