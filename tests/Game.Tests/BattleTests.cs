@@ -254,7 +254,8 @@ public class BattleTests : IDisposable
 		Assert.Equal("1", (string)coupons["infinity_wave"]);
 		Assert.Equal("1", (string)coupons["infinity_score"]);
 
-		// Retry plays the level again.
+		// Retry plays the level again (with hero 1: the load put back the saved team, which may name another).
+		Globals.instance().firstHeroIndex = 1;
 		lose.on_btn_retry();
 		Assert.True(EngineHost.RunUntil(() => KgGameLogic.instance() != logic && KgGameLogic.instance() != null && KgGameLogic.instance().m_bAwakeFinished, 10f));
 		Assert.Equal(1, (int)KgGameLogic.instance().m_curGameLife);
