@@ -105,6 +105,15 @@ public class ControlsTests : IDisposable
 		KgGameLogic logic = BattleWorld.Start(BattleWorld.Level(10, 300, BattleWorld.Wave(1, "mon20").OnPath(2, "mon20")));
 		ScenePlay play = logic.m_scenePlay;
 
+		// The first wave unlocks the book; its button opens it.
+		FirstWave(logic, 1, 2);
+		MonProc a = OnPath(1), b = OnPath(2);
+		float hp = a.get_max_hp();
+		Assert.True(play.m_btnItemBook.GetComponent<Toggle>().interactable);
+		play.on_btn_open_slot();
+		EngineHost.Run(0.3f);
+		Assert.True(play.m_inventory.gameObject.activeSelf);
+
 		ScrollViewItem freeze = Row(play, ItemInfoLoader.ITEM_ID.FREEZE);
 		Text freezeCount = freeze.transform.Find("btnItem/imgIcon/imgNumBG/txtVal").GetComponent<Text>();
 		Assert.Equal("15", freezeCount.text);
@@ -117,16 +126,7 @@ public class ControlsTests : IDisposable
 		Assert.Equal(5, (int)Globals.instance().curGems);
 		Assert.Equal(1, Count(ItemInfoLoader.ITEM_ID.FREEZE));
 
-		// The first wave unlocks the book; its button opens it.
-		FirstWave(logic, 1, 2);
-		MonProc a = OnPath(1), b = OnPath(2);
-		float hp = a.get_max_hp();
-		Assert.True(play.m_btnItemBook.GetComponent<Toggle>().interactable);
-		play.on_btn_open_slot();
-		EngineHost.Run(0.3f);
-		Assert.True(play.m_inventory.gameObject.activeSelf);
-
-		// Add gold (100) and add life (5) land where tapped.
+		// Add gold (100) from its row and add life (5, not in the book) from its own handler land where tapped.
 		play.on_btn_use_item(Row(play, ItemInfoLoader.ITEM_ID.ADD_GOLD));
 		TapMap(new Vector2(0f, 200f));
 		logic.on_btn_add_life_item();
@@ -368,26 +368,21 @@ public class ControlsTests : IDisposable
 		Assert.False(button.interactable);
 
 		// A point every 10 seconds (9.3 + 0.7), up to 7.
-		EngineHost.Run(9.5f);
-		Assert.Equal("0", play.m_txtHonCost.text);
-		EngineHost.Run(1f);
-		Assert.Equal("1", play.m_txtHonCost.text);
+		Func<float, string> energyAfter = t => { EngineHost.Run(t); return play.m_txtHonCost.text; };
+		Assert.Equal("0", energyAfter(9.5f));
+		Assert.Equal("1", energyAfter(1f));
 		Assert.False(button.interactable);
-		EngineHost.Run(10f);
-		Assert.Equal("2", play.m_txtHonCost.text);
+		Assert.Equal("2", energyAfter(10f));
 		Assert.True(button.interactable);
-		EngineHost.Run(50f);
-		Assert.Equal("7", play.m_txtHonCost.text);
+		Assert.Equal("7", energyAfter(50f));
 		Assert.False(play.m_spineHonCost.gameObject.activeSelf);
-		EngineHost.Run(10f);
-		Assert.Equal("7", play.m_txtHonCost.text);
+		Assert.Equal("7", energyAfter(10f));
 
 		// The slot takes its cost and queues its soul; the back key cancels and gives the energy back.
 		play.on_btn_summon_hon(0);
 		Assert.Equal("5", play.m_txtHonCost.text);
 		EngineHost.PressKey(KeyCode.Escape);
-		EngineHost.Step(2);
-		Assert.Equal("7", play.m_txtHonCost.text);
+		Assert.Equal("7", energyAfter(0.05f));
 		Assert.Empty(logic.m_selectedHon);
 
 		// Queued again, the path ends show their buttons.
