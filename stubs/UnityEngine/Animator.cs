@@ -1,12 +1,8 @@
-// Stand-in for UnityEngine.Animator (Unity engine): no animation runs; the last trigger set is kept so a
-// test can read it (lastTrigger).
+// Stand-in for UnityEngine.Animator (Unity engine): nothing is drawn here, so a trigger starts no animation.
 namespace UnityEngine
 {
 	public class Animator : Behaviour
 	{
-		/// <summary>Host-facing: the name given to the last SetTrigger call (null if none).</summary>
-		public string lastTrigger { get; private set; }
-
-		public void SetTrigger(string name) { lastTrigger = name; }
+		public void SetTrigger(string name) { }
 	}
 }

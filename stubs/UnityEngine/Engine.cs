@@ -36,7 +36,7 @@ namespace UnityEngine
 
 		class Messages
 		{
-			public MethodInfo Awake, OnEnable, Start, Update, OnDisable, OnDestroy, OnApplicationPause;
+			public MethodInfo Awake, OnEnable, Start, Update, OnDisable, OnDestroy;
 		}
 
 		static readonly Dictionary<Type, Messages> s_messages = new Dictionary<Type, Messages>();
@@ -67,7 +67,6 @@ namespace UnityEngine
 			m.Update = Lookup(t, "Update", 0);
 			m.OnDisable = Lookup(t, "OnDisable", 0);
 			m.OnDestroy = Lookup(t, "OnDestroy", 0);
-			m.OnApplicationPause = Lookup(t, "OnApplicationPause", 1);
 			s_messages[t] = m;
 			return m;
 		}
@@ -532,16 +531,6 @@ namespace UnityEngine
 				Input.EndFrame();
 			}
 			finally { s_inFrame = false; }
-		}
-
-		internal static void ApplicationPause(bool pause)
-		{
-			foreach (MonoBehaviour mb in s_behaviours.ToArray())
-			{
-				if (mb.m_destroyed || !mb.m_awoken) continue;
-				MethodInfo m = MessagesOf(mb.GetType()).OnApplicationPause;
-				if (m != null) Call(mb, m, new object[] { pause });
-			}
 		}
 	}
 }

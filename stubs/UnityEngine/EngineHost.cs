@@ -68,9 +68,6 @@ namespace UnityEngine
 		/// <summary>What Input.touches answers until the next call (no arguments: no touches).</summary>
 		public static void SetTouches(params Touch[] touches) { Input.s_touches = touches ?? new Touch[0]; }
 
-		/// <summary>OnApplicationPause(pause) on every behaviour, as when the app goes to/returns from background.</summary>
-		public static void ApplicationPause(bool pause) { Engine.ApplicationPause(pause); }
-
 		internal static void Emit(string line)
 		{
 			Console.WriteLine(line);
