@@ -210,14 +210,6 @@ public static class Helper
         }
 
         foreach (SpriteRenderer s in _root.GetComponentsInChildren<SpriteRenderer>(_includeInactive))
-        {
-            SpriteRenderer sr = s;
-            float from = sr.color.a;
-            DOVirtual.Float(from, _alpha, _duration, a => {
-                Color c = sr.color;
-                c.a = a;
-                sr.color = c;
-            });
-        }
+            s.DOFade(_alpha, _duration);
     }
 }

@@ -144,8 +144,7 @@ namespace DG.Tweening
 
 		public static T SetLoops<T>(this T t, int loops) where T : Tween
 		{
-			t.m_loops = loops == 0 ? 1 : loops;
-			return t;
+			return t.SetLoops(loops, t.m_loopType);
 		}
 
 		public static T SetLoops<T>(this T t, int loops, LoopType loopType) where T : Tween
