@@ -6,7 +6,8 @@ using UnityEngine.Purchasing;
 /// The game's side of in-app purchases: gem packs bought from the store through Unity IAP. Start sets
 /// the store up with ItemInfoLoader.m_productIds, which the lobby fills (set_iap_info) on the same frame
 /// it first calls instance(). Until the store answers, no product has store info and nothing can be
-/// bought. A paid purchase credits the gems of the "Gem" row with that pid.
+/// bought; a restore asked before then runs once it has. A paid purchase credits the gems of the "Gem"
+/// row with that pid.
 /// </summary>
 public class IapManager : StaticObject, IStoreListener
 {
@@ -25,6 +26,7 @@ public class IapManager : StaticObject, IStoreListener
 
 	private IStoreController m_storeController = null;
 	private IExtensionProvider m_storeExtensionProvider = null;
+	private bool m_restoreAsked = false;
 
 	void Start()
 	{
@@ -56,12 +58,13 @@ public class IapManager : StaticObject, IStoreListener
 	{
 		if (!IsInitialized())
 		{
-			Debug.Log("RestorePurchases FAIL. Not initialized.");
+			Debug.Log("Restore: waits for the store to be set up");
+			m_restoreAsked = true;
 			return;
 		}
 
 		m_storeExtensionProvider.GetExtension<IAppleExtensions>().RestoreTransactions((result) => {
-			Debug.Log("RestorePurchases continuing: " + result + ". If no further messages, no purchases available to restore.");
+			Debug.Log("Restore: the store answered " + result);
 		});
 	}
 
@@ -69,18 +72,17 @@ public class IapManager : StaticObject, IStoreListener
 	{
 		if (!IsInitialized())
 		{
-			Debug.Log("BuyConsumable FAIL. Not initialized: " + _productId);
+			Debug.Log("Buy " + _productId + ": the store is not set up");
 			return;
 		}
 
 		Product product = m_storeController.products.WithID(_productId);
 		if (null == product)
 		{
-			Debug.Log("BuyConsumable FAIL. Not found: " + _productId);
+			Debug.Log("Buy " + _productId + ": the store has no such product");
 			return;
 		}
 
-		Debug.Log("Purchasing product asynchronously: " + product.definition.id);
 		m_storeController.InitiatePurchase(product);
 	}
 
@@ -97,14 +99,15 @@ public class IapManager : StaticObject, IStoreListener
 
 	public void OnInitialized(IStoreController controller, IExtensionProvider extensions)
 	{
-		Debug.Log("OnInitialized: PASS");
 		m_storeController = controller;
 		m_storeExtensionProvider = extensions;
+		if (m_restoreAsked)
+			RestorePurchases();
 	}
 
 	public void OnInitializeFailed(InitializationFailureReason error)
 	{
-		Debug.Log("OnInitializeFailed InitializationFailureReason:" + error);
+		Debug.Log("The store could not be set up: " + error);
 	}
 
 	/// <summary>
@@ -120,19 +123,18 @@ public class IapManager : StaticObject, IStoreListener
 			if (_item.id <= 0 || !_item.dicStat.TryGetValue("pid", out pid) || !String.Equals(pid, product.definition.id, StringComparison.Ordinal))
 				continue;
 
-			Debug.Log(string.Format("ProcessPurchase: PASS. Product: '{0}'", product.definition.id));
 			Globals.instance().curGems += (int)(_item.fValue + _item.fValue2);
 
 			FacebookManager.instance().ReportPurchase(product.definition.id, (float)product.metadata.localizedPrice, product.metadata.isoCurrencyCode);
 			return PurchaseProcessingResult.Complete;
 		}
 
-		Debug.Log(string.Format("ProcessPurchase: FAIL. Unrecognized product: '{0}'", product.definition.id));
+		Debug.Log("Paid for " + product.definition.id + ", which no gem row sells");
 		return PurchaseProcessingResult.Complete;
 	}
 
 	public void OnPurchaseFailed(Product product, PurchaseFailureReason failureReason)
 	{
-		Debug.Log(string.Format("OnPurchaseFailed: FAIL. Product: '{0}', PurchaseFailureReason: {1}", product.definition.id, failureReason));
+		Debug.Log("Not paid for " + product.definition.id + ": " + failureReason);
 	}
 }

@@ -12,6 +12,10 @@ public static class BootScene
 		SceneStartVelrovo start = Node("SceneStartVelrovo", typeof(SceneStartVelrovo)).GetComponent<SceneStartVelrovo>();
 		// The touch button shows once the start is done.
 		start.m_touch = Hidden("Canvas/btnTouch", typeof(Button)).GetComponent<Button>();
+		// Its label takes its text from the text table by key (TranslateText) when the button shows.
+		GameObject label = Node("Canvas/btnTouch/txtTouch", typeof(Text), typeof(TranslateText));
+		label.GetComponent<TranslateText>().m_key = "ui_touch_to_start";
+		start.m_txtTouch = label.GetComponent<Text>();
 
 		Node("CanvasPopup", typeof(PopupManager));
 		Hidden("CanvasPopup/popupAcceptTerms", typeof(PopupAcceptTerms));

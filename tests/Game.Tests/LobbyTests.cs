@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
 using CodeStage.AntiCheat.ObscuredTypes;
@@ -56,6 +57,17 @@ public class LobbyTests : IDisposable
 		return SceneLobby.instance();
 	}
 
+	// A session's first lobby visit makes the purchase manager: one left by an earlier test is dropped.
+	static void DropIapManager()
+	{
+		GameObject old = GameObject.Find("IapManager");
+		if (old)
+			UnityEngine.Object.Destroy(old);
+		EngineHost.Step();
+		typeof(IapManager).GetField("s_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		((List<StaticObject>)typeof(StaticObject).GetField("s_listStaticObject", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).RemoveAll(o => !o);
+	}
+
 	static void Tap(Button button)
 	{
 		if (button.interactable && button.isActiveAndEnabled)
@@ -82,8 +94,13 @@ public class LobbyTests : IDisposable
 		for (int id = 1; id <= 25; ++id)
 			stages.Add(new _DataIC { id = id, cnt = id == 10 || id == 20 ? 3 : 0 });
 		dm.m_userData.m_listUnit.RemoveAll(u => u.type == "Mercenary" && u.id >= 2);
+		DropIapManager();
+		List<string> log = new List<string>();
+		EngineHost.log += log.Add;
 
 		SceneLobby lobby = Lobby();
+		EngineHost.log -= log.Add;
+		Assert.Contains(log, l => l.StartsWith("Restore: the store answered"));
 		Assert.Equal(1, (int)dm.get_unit_user_data(2, "Mercenary").gLv);
 		Assert.Equal(1, (int)dm.get_unit_user_data(3, "Mercenary").gLv);
 		Assert.Null(dm.get_unit_user_data(4, "Mercenary"));

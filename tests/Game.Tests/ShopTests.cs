@@ -136,7 +136,7 @@ public class ShopTests : IDisposable
 		Assert.NotNull(IapManager.instance().GetProductInfo("gem_500"));
 		shop.on_btn_shop_gem_list(Row(shop.m_gemList, 1));		// "gem_500": 500 + 50 gems
 		Assert.Equal(10, (int)Globals.instance().curGems);
-		Assert.Contains(m_log, l => l.StartsWith("OnPurchaseFailed"));
+		Assert.Contains(m_log, l => l.StartsWith("Not paid for gem_500"));
 
 		BillingHost.answerPaid = true;
 		shop.on_btn_shop_gem_list(Row(shop.m_gemList, 1));

@@ -65,6 +65,7 @@ public class StartTests : IDisposable
 	{
 		SceneStartVelrovo start = Boot(false, "US", 1);
 		Assert.True(EngineHost.RunUntil(() => TouchShown(start), 5f));
+		Assert.Equal("ui_touch_to_start", start.m_txtTouch.GetComponent<TranslateText>().m_key);
 
 		List<string> errors = new List<string>();
 		Action<string> onLog = line => { if (line.StartsWith("Error")) errors.Add(line); };
