@@ -1,5 +1,5 @@
-// The lobby scene "lobbyVelrovo": SceneLobby, its canvases and its popups. Each popup has its own method; the
-// issue that uses a popup fills in the objects its code finds inside it.
+// The lobby scene "lobbyVelrovo": SceneLobby, its canvases and its popups. Each popup has its own method,
+// holding the objects its code finds inside it.
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

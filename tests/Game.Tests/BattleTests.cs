@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// The battle (issue 10): start, towers, waves, win and lose, through KgGameLogic and ScenePlay as the "play"
+// The battle: start, towers, waves, win and lose, through KgGameLogic and ScenePlay as the "play"
 // scene of the example joins them, on the map and level BattleWorld hands in.
 public class BattleTests : IDisposable
 {

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// The battle controls (issue 11): items, heroes, reinforcements, thunderbolt, souls, speed and pause, and the
+// The battle controls: items, heroes, reinforcements, thunderbolt, souls, speed and pause, and the
 // new mercenary of stages 10/20/30, through ScenePlay's handlers and taps on the map that ScenePlay.Update
 // hands to KgGameLogic.onTouchEnded, on the map and levels BattleWorld hands in.
 public class ControlsTests : IDisposable

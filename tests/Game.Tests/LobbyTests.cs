@@ -11,7 +11,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-// The lobby (issue 6): lobby start, daily rewards, options, trophy and free chests, back key, through the
+// The lobby: lobby start, daily rewards, options, trophy and free chests, back key, through the
 // lobby scene list of the example and the popups' own handlers.
 public class LobbyTests : IDisposable
 {

@@ -6,7 +6,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-// Map select and infinity (issue 9): the two popups as the lobby opens them. Stage definitions are hidden, so
+// Map select and infinity: the two popups as the lobby opens them. Stage definitions are hidden, so
 // each test hands its level in while the popup loads it.
 public class MapSelectTests : IDisposable
 {

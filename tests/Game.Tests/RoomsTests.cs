@@ -6,7 +6,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-// The hero room and the upgrade room (issue 8), opened in the lobby of the example's scene list.
+// The hero room and the upgrade room, opened in the lobby of the example's scene list.
 public class RoomsTests : IDisposable
 {
 	static readonly string[] s_trees = { "Barrack", "Archer", "Cannon", "Magic", "Hon", "Meteor" };

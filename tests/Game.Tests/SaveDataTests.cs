@@ -4,7 +4,7 @@ using GooglePlayGames.BasicApi;
 using UnityEngine;
 using Xunit;
 
-// Save data (issue 3): DataManager and the player's records persist.
+// Save data: DataManager and the player's records persist.
 public class SaveDataTests
 {
 	[Fact]

@@ -7,7 +7,7 @@ using UnityEngine.Purchasing;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-// Shop and chests (issue 7): buying with gems and gold, gem purchases, chests and the free bomb, through
+// Shop and chests: buying with gems and gold, gem purchases, chests and the free bomb, through
 // the store as the lobby opens it (PopupShop.on_btn_s_go_shop_gems) and the rows' own handlers.
 public class ShopTests : IDisposable
 {

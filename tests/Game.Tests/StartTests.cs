@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-// The start (issue 5): the boot flow, GDPR, terms, cross-promotion and the popup stack, through the scene
+// The start: the boot flow, GDPR, terms, cross-promotion and the popup stack, through the scene
 // lists of the example.
 public class StartTests : IDisposable
 {

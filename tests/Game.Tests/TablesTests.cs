@@ -6,7 +6,7 @@ using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
 using Xunit;
 
-// Tables, assets and helpers (issue 4): item, fighter and upgrade tables, hidden resources, the prefab pool.
+// Tables, assets and helpers: item, fighter and upgrade tables, hidden resources, the prefab pool.
 public class TablesTests
 {
 	static void leaves(_SubReward node, List<_SubReward> list)
