@@ -315,55 +315,6 @@ public class BattleTests : IDisposable
 	}
 
 	[Fact]
-	public void Game_speed_pause_and_stun_reach_the_monsters_and_the_arrows()
-	{
-		KgGameLogic logic = BattleWorld.Start(BattleWorld.Level(10, 300, BattleWorld.Wave(1, "mon2")));
-		ScenePlay play = logic.m_scenePlay;
-		// Speed 3 is 2.5 times: units that come in take it (their animations too); mon2 walks 40 x 2.5 a second.
-		logic.set_game_speed(3);
-		Agent tower = Build(play, 1, "AT_1");
-		MonProc mon = FirstMonster(logic);
-		Assert.Equal(2.5f, mon.timeScale);
-		Assert.Equal(2.5f, mon.m_skeletonUnit.timeScale);
-		Assert.Equal(2.5f, tower.m_skeletonUnit.timeScale);
-		Vector3 from = mon.transform.localPosition;
-		EngineHost.Run(1f);
-		Assert.InRange(Vector2.Distance(from, mon.transform.localPosition), 98f, 102f);
-
-		// The pause popup holds the monster and the arrows in flight; closing it goes on at the same speed.
-		Assert.True(EngineHost.RunUntil(() => logic.m_rootBattle.GetComponentsInChildren<BltArrow>().Length > 0, 10f));
-		BltArrow arrow = logic.m_rootBattle.GetComponentsInChildren<BltArrow>()[0];
-		play.on_btn_game_pause();
-		PopupPause pause = play.m_canvasPopup.transform.Find("popupPause").GetComponent<PopupPause>();
-		Assert.Equal(pause.gameObject, PopupManager.instance().curPopup);
-		Assert.True(KgGameLogic.is_game_paused());
-		Assert.True(mon.is_paused() && arrow.is_paused());
-		from = mon.transform.localPosition;
-		Vector3 arrowAt = arrow.transform.localPosition;
-		EngineHost.Run(2f);
-		Assert.Equal(from, mon.transform.localPosition);
-		Assert.Equal(arrowAt, arrow.transform.localPosition);
-		pause.on_btn_resume();
-		Assert.False(KgGameLogic.is_game_paused() || mon.is_paused() || arrow.is_paused());
-		EngineHost.Run(0.5f);
-		Assert.InRange(Vector2.Distance(from, mon.transform.localPosition), 48f, 52f);
-
-		// A stun holds the monster for its time (game time, 2.5 times as fast), through a pause and resume.
-		mon.StartCoroutine(mon.co_stun(2.5f));
-		EngineHost.Step();
-		from = mon.transform.localPosition;
-		logic.pause();
-		logic.resume();
-		Assert.True(mon.is_paused());
-		EngineHost.Run(0.8f);
-		Assert.Equal(from, mon.transform.localPosition);
-		EngineHost.Run(0.4f);
-		Assert.False(mon.is_paused());
-		Assert.NotEqual(from, mon.transform.localPosition);
-		Assert.Empty(m_errors);
-	}
-
-	[Fact]
 	public void A_stage_event_sends_a_monster_onto_another_path_when_one_passes_its_waypoint()
 	{
 		_StageLevel level = BattleWorld.Level(10, 300, BattleWorld.Wave(1, "mon1"));

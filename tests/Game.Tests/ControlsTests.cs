@@ -426,20 +426,37 @@ public class ControlsTests : IDisposable
 		play.on_btn_play_speed();
 		Assert.Equal("X2", play.m_game_speed.text);
 		Assert.Equal(1.75f, mon.timeScale);
+		Assert.Equal(1.75f, mon.m_skeletonUnit.timeScale);
 		Assert.Equal(1.75f, hero.timeScale);
 
 		// The pause popup holds the monster, the cooldown and the coming monster; closing it goes on.
 		play.on_btn_game_pause();
-		Assert.True(mon.is_paused() && hero.is_paused());
+		PopupPause pause = play.m_canvasPopup.transform.Find("popupPause").GetComponent<PopupPause>();
+		Assert.Equal(pause.gameObject, PopupManager.instance().curPopup);
+		Assert.True(KgGameLogic.is_game_paused() && mon.is_paused() && hero.is_paused());
 		Vector2 at = At(mon);
 		float fill = cooldown.fillAmount;
 		EngineHost.Run(2f);
 		Assert.Equal(at, At(mon));
 		Assert.Equal(fill, cooldown.fillAmount);
 		Assert.Single(BattleWorld.Monsters());
-		play.m_canvasPopup.transform.Find("popupPause").GetComponent<PopupPause>().on_btn_resume();
-		Assert.False(mon.is_paused() || hero.is_paused());
+		pause.on_btn_resume();
+		Assert.False(KgGameLogic.is_game_paused() || mon.is_paused() || hero.is_paused());
 		Assert.True(EngineHost.RunUntil(() => BattleWorld.Monsters().Count == 2, 0.6f));
+		Assert.Equal(1.75f, BattleWorld.Monsters()[1].m_skeletonUnit.timeScale);
+
+		// A stun holds the monster for its time (game time, 1.75 times as fast), through a pause and resume.
+		mon.StartCoroutine(mon.co_stun(1.75f));
+		EngineHost.Step();
+		at = At(mon);
+		logic.pause();
+		logic.resume();
+		Assert.True(mon.is_paused());
+		EngineHost.Run(0.8f);
+		Assert.Equal(at, At(mon));
+		EngineHost.Run(0.4f);
+		Assert.False(mon.is_paused());
+		Assert.NotEqual(at, At(mon));
 
 		// At each speed (the button goes on to 3, then back to 1) a second of play walks the monster
 		// 45 x speed and runs the cooldown that many seconds.
@@ -457,6 +474,22 @@ public class ControlsTests : IDisposable
 			Assert.InRange(Vector2.Distance(at, At(mon)), 45f * speeds[i] - 2f, 45f * speeds[i] + 2f);
 			Assert.InRange((fill - cooldown.fillAmount) * 30f, speeds[i] - 0.05f, speeds[i] + 0.05f);
 		}
+
+		// A tower built at X2 takes the speed; the pause popup holds its arrows in flight.
+		play.on_btn_play_speed();
+		Tap(BattleWorld.Site(1));
+		play.m_popupTowerBuild.on_btn_build("AT_1");
+		play.m_popupTowerBuild.on_btn_build("AT_1");
+		Assert.Equal(1.75f, Agent.s_listTower[Agent.s_listTower.Count - 1].m_skeletonUnit.timeScale);
+		Assert.True(EngineHost.RunUntil(() => logic.m_rootBattle.GetComponentsInChildren<BltArrow>().Length > 0, 10f));
+		BltArrow arrow = logic.m_rootBattle.GetComponentsInChildren<BltArrow>()[0];
+		play.on_btn_game_pause();
+		Assert.True(arrow.is_paused());
+		Vector3 arrowAt = arrow.transform.localPosition;
+		EngineHost.Run(2f);
+		Assert.Equal(arrowAt, arrow.transform.localPosition);
+		pause.on_btn_resume();
+		Assert.False(arrow.is_paused());
 		Assert.Empty(m_errors);
 	}
 

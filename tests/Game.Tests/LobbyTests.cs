@@ -250,7 +250,11 @@ public class LobbyTests : IDisposable
 			Assert.True(option.m_btnCloudSave.interactable && option.m_btnCloudLoad.interactable);
 			Assert.False(option.m_btnCloudSave.transform.Find("Button_Tooltip").gameObject.activeSelf);
 
+			// Saved values of two parts: gold, and the infinity record (etc_data4).
+			DataManager dm = DataManager.instance();
 			int gold = Globals.instance().curGold;
+			dm.m_userData.m_coupon["infinity_wave"] = "12";
+			dm.save_etc_data4(true);
 			Tap(option.m_btnCloudSave);
 			Assert.Equal("waringLoad", pm.curPopup.name);
 			PopupOkCancel.instance().on_btn_ok();
@@ -258,10 +262,14 @@ public class LobbyTests : IDisposable
 			pm.on_close_one_popup(false);
 
 			Globals.instance().curGold = gold + 500;
+			dm.m_userData.m_coupon["infinity_wave"] = "3";
+			dm.save_etc_data4(true);
 			Tap(option.m_btnCloudLoad);
 			PopupOkCancel.instance().on_btn_ok();
 			Assert.True(EngineHost.RunUntil(() => pm.curPopup && pm.curPopup.name == "successLoad", 3f));
+			Assert.True(dm.isCloudSuccess);
 			Assert.Equal(gold, (int)Globals.instance().curGold);
+			Assert.Equal("12", (string)dm.m_userData.m_coupon["infinity_wave"]);
 			Assert.True(option.m_btnCloudLoad.interactable);
 		}
 		Assert.Empty(m_errors);

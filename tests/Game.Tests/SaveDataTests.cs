@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using GooglePlayGames;
-using GooglePlayGames.BasicApi;
 using UnityEngine;
 using Xunit;
 
@@ -63,36 +61,6 @@ public class SaveDataTests
 		Assert.Equal(2, stages.Count);
 		Assert.Equal(2, (int)stages[1].cnt);
 		Assert.Equal(5, (int)g.curStar);
-	}
-
-	[Fact]
-	public void Cloud_save_then_load_restores_the_saved_values()
-	{
-		PlayGamesPlatform.InitializeInstance(new PlayGamesClientConfiguration.Builder().EnableSavedGames().Build());
-		PlayGamesPlatform.Activate();
-		bool signedIn = false;
-		Social.localUser.Authenticate((bool ok, string error) => { signedIn = ok; });
-		Assert.True(EngineHost.RunUntil(() => signedIn, 5f));
-
-		Globals g = Globals.instance();
-		DataManager dm = DataManager.instance();
-		g.curGems = 777;
-		dm.m_userData.m_coupon["infinity_wave"] = "12";
-		dm.save_etc_data4(true);
-
-		dm.save_to_cloud();
-		Assert.True(EngineHost.RunUntil(() => !dm.isSaveCloudData, 5f));
-		Assert.True(dm.isCloudSuccess);
-
-		g.curGems = 1;
-		dm.m_userData.m_coupon["infinity_wave"] = "3";
-		dm.save_etc_data4(true);
-
-		dm.load_from_cloud();
-		Assert.True(EngineHost.RunUntil(() => !dm.isLoadCloudData, 5f));
-		Assert.True(dm.isCloudSuccess);
-		Assert.Equal(777, (int)g.curGems);
-		Assert.Equal("12", (string)dm.m_userData.m_coupon["infinity_wave"]);
 	}
 
 	[Fact]

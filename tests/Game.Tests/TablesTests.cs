@@ -59,8 +59,9 @@ public class TablesTests
 		}
 
 		// Calendar rows give the same list every time.
-		_ItemInfo day = ItemInfoLoader.instance().m_items["GachaDaily"][4];
-		Assert.Equal((int)day.get_reward()[0].cnt, (int)day.get_reward()[0].cnt);
+		Func<_ItemInfo, string> list = d => string.Join(",", d.get_reward().ConvertAll(r => r.type + r.id + ":" + (int)r.cnt));
+		foreach (_ItemInfo day in ItemInfoLoader.instance().m_items["GachaDaily"])
+			Assert.Equal(list(day), list(day));
 		Assert.Equal(30, ItemInfoLoader.instance().m_items["GachaDaily"].Count);
 	}
 
