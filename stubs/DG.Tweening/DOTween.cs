@@ -142,11 +142,6 @@ namespace DG.Tweening
 			return t;
 		}
 
-		public static T SetLoops<T>(this T t, int loops) where T : Tween
-		{
-			return t.SetLoops(loops, t.m_loopType);
-		}
-
 		public static T SetLoops<T>(this T t, int loops, LoopType loopType) where T : Tween
 		{
 			t.m_loops = loops == 0 ? 1 : loops;

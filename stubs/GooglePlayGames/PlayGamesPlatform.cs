@@ -93,7 +93,7 @@ namespace GooglePlayGames.BasicApi
 		}
 	}
 
-	public enum DataSource { ReadCacheOrNetwork, ReadNetworkOnly }
+	public enum DataSource { ReadCacheOrNetwork }
 
 	/// <summary>The signed-in player's best score on a leaderboard (0 when none was reported).
 	/// The constructor is public here; the game calls it directly.</summary>

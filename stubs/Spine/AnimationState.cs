@@ -1,10 +1,10 @@
 // Stand-in for spine-csharp's AnimationState and TrackEntry (Spine): plays named animations of a
 // skeleton's data on numbered tracks, on the frame clock (its owner advances it each frame by
-// Time.deltaTime times its timeScale). An animation's events are raised as the track time passes
-// their times; Complete is raised at the end of each loop (once for a non-looping animation).
+// Time.deltaTime times its timeScale). Complete is raised at the end of each loop (once for a
+// non-looping animation); Event is there for the game to subscribe to, and nothing raises it here.
 // AddAnimation queues an animation to start `delay` seconds into the previous one's play time, a
 // delay of 0 or less counting from the end of the previous one's current loop. A name the skeleton
-// data does not hold plays as an empty animation of duration 0 with no events (Spine itself would
+// data does not hold plays as an empty animation of duration 0 (Spine itself would
 // throw, but the art here is a blank placeholder).
 using System;
 using System.Collections.Generic;
@@ -20,7 +20,7 @@ namespace Spine
 
 		internal bool m_loop;
 		internal float m_time;        // play time since the entry started
-		internal float m_last = -1f;  // play time already passed on to events
+		internal float m_last = -1f;  // play time already passed on to Complete
 		internal float m_wait;        // a first entry added to an empty track waits this long
 		internal float m_delay;       // a queued entry starts when the previous one's time reaches this
 		internal TrackEntry m_next;
@@ -95,7 +95,7 @@ namespace Spine
 				m_tracks[trackIndex] = null;
 		}
 
-		/// <summary>Advances every track by delta seconds, raising events and Complete on the way and
+		/// <summary>Advances every track by delta seconds, raising Complete on the way and
 		/// moving on to queued entries when their time comes.</summary>
 		internal void update(float delta)
 		{
@@ -131,44 +131,24 @@ namespace Spine
 			}
 		}
 
-		// Raises the entry's events and Complete for play times in (from, to].
+		// Raises the entry's Complete for play times in (from, to].
 		private void raise(TrackEntry entry, float from, float to)
 		{
-			Animation animation = entry.animation;
-			float duration = animation.duration;
-			List<Spine.Event> events = new List<Spine.Event>(animation.events);
-			events.Sort((x, y) => x.Time.CompareTo(y.Time));
+			float duration = entry.animation.duration;
 			if (entry.m_loop && duration > 0f)
 			{
 				int first = from < 0f ? 0 : (int)(from / duration);
 				int lastLoop = (int)(to / duration);
 				for (int k = first; k <= lastLoop; k++)
 				{
-					foreach (Spine.Event e in events)
-					{
-						float at = k * duration + e.Time;
-						if (at > from && at <= to && e.Time < duration)
-							raise_event(entry, e);
-					}
 					float loopEnd = (k + 1) * duration;
 					if (loopEnd > from && loopEnd <= to)
 						raise_complete(entry);
 				}
 				return;
 			}
-			foreach (Spine.Event e in events)
-			{
-				if (e.Time > from && e.Time <= to && e.Time <= duration)
-					raise_event(entry, e);
-			}
 			if ((entry.m_loop && duration <= 0f) || (duration > from && duration <= to))
 				raise_complete(entry);
-		}
-
-		private void raise_event(TrackEntry entry, Spine.Event e)
-		{
-			if (Event != null)
-				Event(entry, e);
 		}
 
 		private void raise_complete(TrackEntry entry)

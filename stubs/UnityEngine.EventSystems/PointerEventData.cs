@@ -9,8 +9,5 @@ namespace UnityEngine.EventSystems
 		public Vector2 position { get; set; }
 	}
 
-	public struct RaycastResult
-	{
-		public GameObject gameObject { get; set; }
-	}
+	public struct RaycastResult { }
 }

@@ -13,7 +13,7 @@ namespace UnityEngine.Networking
 
 	public class UnityWebRequestAsyncOperation : AsyncOperation { }
 
-	public class UnityWebRequest : IDisposable
+	public class UnityWebRequest
 	{
 		Http m_http;
 		UnityWebRequestAsyncOperation m_op;
@@ -54,6 +54,5 @@ namespace UnityEngine.Networking
 
 		public string error { get { return isDone ? m_http.m_error : null; } }
 
-		public void Dispose() { }
 	}
 }

@@ -5,7 +5,7 @@ namespace UnityEngine.UI
 {
 	public class CanvasScaler : UIBehaviour
 	{
-		public enum ScreenMatchMode { MatchWidthOrHeight = 0, Expand = 1, Shrink = 2 }
+		public enum ScreenMatchMode { MatchWidthOrHeight = 0, Expand = 1 }
 
 		public ScreenMatchMode screenMatchMode { get; set; }
 	}

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.YieldInstruction, Coroutine, WaitForSeconds, WaitForEndOfFrame,
+// Stand-in for UnityEngine.YieldInstruction, Coroutine, WaitForSeconds,
 // CustomYieldInstruction and AsyncOperation (Unity engine): what a coroutine can yield on.
 using System.Collections;
 using System.Collections.Generic;
@@ -27,8 +27,6 @@ namespace UnityEngine
 		internal float m_seconds;
 		public WaitForSeconds(float seconds) { m_seconds = seconds; }
 	}
-
-	public sealed class WaitForEndOfFrame : YieldInstruction { }
 
 	/// <summary>Resumes the coroutine once keepWaiting is false.</summary>
 	public abstract class CustomYieldInstruction : IEnumerator

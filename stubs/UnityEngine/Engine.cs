@@ -439,7 +439,7 @@ namespace UnityEngine
 
 		// ---- instantiate ----------------------------------------------------------------------------
 
-		internal static Object Instantiate(Object original, Transform parent, bool worldStays, Object.Pose pose)
+		internal static Object Instantiate(Object original, Transform parent, bool worldStays)
 		{
 			if (Object.IsNull(original)) { Debug.LogError("The Object you want to instantiate is null."); return null; }
 			GameObject srcGo = original as GameObject;
@@ -466,11 +466,6 @@ namespace UnityEngine
 					ct.position = pos;
 				}
 				else ct.SetParent(parent, false);
-			}
-			if (pose != null)
-			{
-				ct.position = pose.position;
-				ct.rotation = pose.rotation;
 			}
 			Cloner.Remap(map);
 			if (clone.activeInHierarchy) Activate(clone);

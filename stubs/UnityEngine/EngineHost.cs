@@ -7,7 +7,7 @@ namespace UnityEngine
 	public static class EngineHost
 	{
 		/// <summary>Time.deltaTime of each frame.</summary>
-		public static float frameTime = 1f / 60f;
+		internal const float frameTime = 1f / 60f;
 
 		/// <summary>Set by Application.Quit().</summary>
 		public static bool quitRequested;

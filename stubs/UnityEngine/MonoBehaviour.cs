@@ -12,8 +12,6 @@ namespace UnityEngine
 
 		public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
 
-		public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
-
 		/// <summary>Starts the coroutine method of that name (any access level), passing value if it takes one.</summary>
 		public Coroutine StartCoroutine(string methodName, object value)
 		{
@@ -29,7 +27,6 @@ namespace UnityEngine
 		}
 
 		public void StopCoroutine(Coroutine routine) { Engine.StopCoroutine(this, routine, null); }
-		public void StopCoroutine(IEnumerator routine) { Engine.StopCoroutine(this, null, routine); }
 		public void StopAllCoroutines() { Engine.StopCoroutines(this); }
 
 		public void Invoke(string methodName, float time) { Engine.AddInvoke(this, methodName, time, -1f); }

@@ -64,23 +64,9 @@ namespace UnityEngine
 			go.transform.root.gameObject.m_dontDestroy = true;
 		}
 
-		public static Object Instantiate(Object original) { return Engine.Instantiate(original, null, false, null); }
-		public static Object Instantiate(Object original, Transform parent) { return Engine.Instantiate(original, parent, false, null); }
-		public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) { return Engine.Instantiate(original, parent, instantiateInWorldSpace, null); }
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Engine.Instantiate(original, null, false, new Pose(position, rotation)); }
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) { return Engine.Instantiate(original, parent, false, new Pose(position, rotation)); }
-		public static T Instantiate<T>(T original) where T : Object { return (T)Engine.Instantiate(original, null, false, null); }
-		public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Engine.Instantiate(original, parent, false, null); }
-		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)Engine.Instantiate(original, parent, worldPositionStays, null); }
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Engine.Instantiate(original, null, false, new Pose(position, rotation)); }
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object { return (T)Engine.Instantiate(original, parent, false, new Pose(position, rotation)); }
-
-		internal class Pose
-		{
-			public Vector3 position;
-			public Quaternion rotation;
-			public Pose(Vector3 p, Quaternion r) { position = p; rotation = r; }
-		}
+		public static T Instantiate<T>(T original) where T : Object { return (T)Engine.Instantiate(original, null, false); }
+		public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Engine.Instantiate(original, parent, false); }
+		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)Engine.Instantiate(original, parent, worldPositionStays); }
 
 		internal Object CloneObject() { return (Object)MemberwiseClone(); }
 	}

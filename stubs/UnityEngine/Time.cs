@@ -4,6 +4,5 @@ namespace UnityEngine
 	public static class Time
 	{
 		public static float deltaTime { get { return EngineHost.frameTime; } }
-		public static float time { get { return (float)Engine.s_time; } }
 	}
 }

@@ -14,7 +14,6 @@ namespace UnityEngine
 		}
 
 		public override bool keepWaiting { get { return !m_http.m_done; } }
-		public string error { get { return m_http.m_done ? m_http.m_error : null; } }
 		public byte[] bytes { get { return m_http.m_done ? m_http.m_bytes : new byte[0]; } }
 
 		[Obsolete("Use bytes.Length")]

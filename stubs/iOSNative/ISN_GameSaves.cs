@@ -166,7 +166,7 @@ public class GK_SaveDataLoaded : SA.Common.Models.Result
 
 public class GK_FetchResult : SA.Common.Models.Result
 {
-	public GK_FetchResult(List<GK_SavedGame> saves)
+	public GK_FetchResult(List<GK_SavedGame> saves) : base(null)
 	{
 		SavedGames = saves;
 	}

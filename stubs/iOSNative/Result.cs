@@ -4,10 +4,6 @@ namespace SA.Common.Models
 {
 	public class Result
 	{
-		public Result()
-		{
-		}
-
 		public Result(Error error)
 		{
 			Error = error;
