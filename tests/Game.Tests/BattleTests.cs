@@ -116,21 +116,12 @@ public class BattleTests : IDisposable
 		Assert.Empty(m_errors);
 	}
 
-	// A tap on the site, then on the tower twice (range, then build).
-	static Agent Build(ScenePlay play, int site, string key)
-	{
-		Tap(BattleWorld.Site(site));
-		play.m_popupTowerBuild.on_btn_build(key);
-		play.m_popupTowerBuild.on_btn_build(key);
-		return Agent.s_listTower[Agent.s_listTower.Count - 1];
-	}
-
 	[Fact]
 	public void A_wave_called_early_pays_a_bonus_its_monsters_walk_die_to_a_tower_for_gold_or_take_lives()
 	{
 		KgGameLogic logic = BattleWorld.Start(BattleWorld.Level(10, 300, BattleWorld.Wave(1, "mon1").OnPath(2, "mon1"), BattleWorld.Wave(1, "mon1")));
 		ScenePlay play = logic.m_scenePlay;
-		Agent tower = Build(play, 1, "AT_1");
+		Agent tower = BattleWorld.Build(play, 1, "AT_1");
 		FollowButton start = logic.m_listStart[0];
 
 		Tap(start);
@@ -231,7 +222,7 @@ public class BattleTests : IDisposable
 		coupons["infinity_score"] = "0";
 		KgGameLogic logic = BattleWorld.Start(BattleWorld.Level(1, 300, BattleWorld.Wave(1, "mon1").OnPath(2, "mon1"), BattleWorld.Wave(1, "mon1")), mode: "infinity");
 		ScenePlay play = logic.m_scenePlay;
-		Build(play, 1, "AT_1");
+		BattleWorld.Build(play, 1, "AT_1");
 		Tap(logic.m_listStart[0]);
 		Assert.True(EngineHost.RunUntil(() => PopupManager.instance().curPopup == play.m_popupLose, 40f));
 		Assert.Equal(0, (int)logic.m_curGameLife);

@@ -107,6 +107,15 @@ public static class BattleWorld
 		return KgGameLogic.instance().m_mapCanvas.transform.Find("btnSites/btnSite" + id).GetComponent<Button>();
 	}
 
+	/// <summary>A tap on the site, then on the tower twice (range, then build); the tower built.</summary>
+	public static Agent Build(ScenePlay play, int site, string key)
+	{
+		Site(site).onClick.Invoke();
+		play.m_popupTowerBuild.on_btn_build(key);
+		play.m_popupTowerBuild.on_btn_build(key);
+		return Agent.s_listTower[Agent.s_listTower.Count - 1];
+	}
+
 	// ---- assets -------------------------------------------------------------------------------------------
 
 	static GameObject s_map;

@@ -477,10 +477,7 @@ public class ControlsTests : IDisposable
 
 		// A tower built at X2 takes the speed; the pause popup holds its arrows in flight.
 		play.on_btn_play_speed();
-		Tap(BattleWorld.Site(1));
-		play.m_popupTowerBuild.on_btn_build("AT_1");
-		play.m_popupTowerBuild.on_btn_build("AT_1");
-		Assert.Equal(1.75f, Agent.s_listTower[Agent.s_listTower.Count - 1].m_skeletonUnit.timeScale);
+		Assert.Equal(1.75f, BattleWorld.Build(play, 1, "AT_1").m_skeletonUnit.timeScale);
 		Assert.True(EngineHost.RunUntil(() => logic.m_rootBattle.GetComponentsInChildren<BltArrow>().Length > 0, 10f));
 		BltArrow arrow = logic.m_rootBattle.GetComponentsInChildren<BltArrow>()[0];
 		play.on_btn_game_pause();
