@@ -131,7 +131,10 @@ public class MonProc : Agent
             yield return null;
             if (is_paused() || KgGameLogic.is_game_paused()) continue;
             update_attacker();
-            if (!is_valid(m_target)) m_target = get_attacker_count() > 0 ? m_listAttacker[0] : null;
+            // It keeps a target that blocks it (an attacker) or stands within its move range, and lets a
+            // farther one go, so no target out of reach holds it.
+            if (!is_valid(m_target) || get_attacker_index(m_target) < 0 && Vector3.Distance(transform.localPosition, m_target.transform.localPosition) > m_unitStat.fMoveRange[0])
+                m_target = get_attacker_count() > 0 ? m_listAttacker[0] : null;
             if (!m_isCoolTime)
             {
                 int id = get_next_skill_id();

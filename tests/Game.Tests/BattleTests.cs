@@ -322,4 +322,30 @@ public class BattleTests : IDisposable
 		Assert.InRange(sent.transform.localPosition.y, -350f - 45f, -350f + 45f);
 		Assert.Empty(m_errors);
 	}
+
+	[Fact]
+	public void A_monster_and_a_soldier_out_of_each_others_reach_holding_each_other_do_not_stop_the_wave()
+	{
+		// A barrack's soldiers wait in the middle of path 1; one of them is taken 73 right and 54 up of the
+		// monster walking from its start (91 away: beyond both search areas and move ranges, so neither takes the other
+		// as its attacker), and each is given the other as its target.
+		KgGameLogic logic = BattleWorld.Start(BattleWorld.Level(10, 300, BattleWorld.Wave(1, "mon1")));
+		BarrackTower barrack = (BarrackTower)BattleWorld.Build(logic.m_scenePlay, 1, "BT_1");
+		EngineHost.Run(3f);
+		MonProc mon = FirstMonster(logic);
+		WarriorProc soldier = barrack.m_warriors[0];
+		soldier.transform.localPosition = mon.transform.localPosition + new Vector3(73f, 54f);
+		mon.set_target(soldier);
+		soldier.set_target(mon);
+		Assert.Equal(0, mon.get_attacker_count());
+		Assert.Equal(mon, soldier.get_target());
+
+		// The monster walks on, into the soldier's reach; the soldier runs at it and, with the barrack's others,
+		// kills it: the wave, the last, is won.
+		Assert.True(EngineHost.RunUntil(() => BattleWorld.Monsters().Count == 0, 20f));
+		Assert.True(mon.is_dead());
+		Assert.Equal(10, (int)logic.m_curGameLife);
+		Assert.True(EngineHost.RunUntil(() => PopupManager.instance().curPopup == logic.m_scenePlay.m_popupWin, 5f));
+		Assert.Empty(m_errors);
+	}
 }

@@ -138,6 +138,8 @@ public static class BattleWorld
 		prefabs.Add(Tower("tower/AT_1", typeof(ArcherTower)));
 		prefabs.Add(Tower("tower/AT_2", typeof(ArcherTower)));
 		prefabs.Add(Tower("tower/CT_1", typeof(CannonTower)));
+		prefabs.Add(Tower("tower/BT_1", typeof(BarrackTower)));
+		prefabs.Add(Unit("avatar/Warrior/war1", typeof(WarriorProc)));
 		prefabs.Add(Asset("prefab/Bullet/blt_arrow_1", typeof(BltArrow)));
 		// The controls: mercenary 1 with its summon effect, the super bomb's bombs and the thrown bomb.
 		prefabs.Add(Unit("avatar/Warrior/mer1", typeof(MercenaryProc)));
