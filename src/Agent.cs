@@ -1346,8 +1346,8 @@ public class Agent : KgUnit
 									index = (int)m_nLevel;
 								}
 								trigger.fCurCoolTime = trigger.fCoolTime[index];
-								m_unitInfo.arrTrigger[i] = trigger;
 								run_triggered_skill(ref trigger);
+								m_unitInfo.arrTrigger[i] = trigger;
 							}
 						}
 						else

@@ -306,6 +306,20 @@ public class BattleTests : IDisposable
 	}
 
 	[Fact]
+	public void A_loop_trigger_of_any_count_fires_once_and_adds_its_passive_skill_once()
+	{
+		// A loop trigger that is always met, with a count of 3, makes skill 1 of the monster a passive; that skill
+		// levels the monster up each time it runs (its badge shows the level).
+		KgGameLogic logic = BattleWorld.Start(BattleWorld.Level(10, 300, BattleWorld.Wave(1, "mon1")));
+		MonProc mon = FirstMonster(logic);
+		mon.m_unitInfo.arrSkills = new[] { mon.m_unitInfo.arrSkills[0], new _AgentSkill { execFunc = "add_infinity_level", funcs = new Dictionary<string, _FuncParam>() } };
+		mon.m_unitInfo.arrTrigger = new[] { new _TriggerParam { type = "Time", isLoop = true, nSkill = 1, fRemainCount = 3f, fCoolTime = new[] { 0f } } };
+		EngineHost.Run(1f);
+		Assert.Equal("1", mon.m_txtInfinityLevel.text);
+		Assert.Empty(m_errors);
+	}
+
+	[Fact]
 	public void A_stage_event_sends_a_monster_onto_another_path_when_one_passes_its_waypoint()
 	{
 		_StageLevel level = BattleWorld.Level(10, 300, BattleWorld.Wave(1, "mon1"));
