@@ -2312,12 +2312,10 @@ public class Agent : KgUnit
 			{
 				return false;
 			}
-			// In this default physical branch "upper" starts from fAp and "lower" from fApMax, and
+			// In this default physical branch "lower" starts from fAp and "upper" from fApMax, and
 			// the growth "ap" value goes to lower while "ap_max" goes to upper.
-			// Random.Range(lower, upper) takes either order, so the roll still falls between the
-			// two bounds.
-			float upper = m_curData.fAp;
-			float lower = m_curData.fApMax;
+			float upper = m_curData.fApMax;
+			float lower = m_curData.fAp;
 			if (growth != null)
 			{
 				if (growth.ContainsKey("ap"))

@@ -306,6 +306,24 @@ public class BattleTests : IDisposable
 	}
 
 	[Fact]
+	public void A_hit_rolls_up_from_the_attack_raised_by_accuracy()
+	{
+		KgGameLogic logic = BattleWorld.Start(BattleWorld.Level(10, 300, BattleWorld.Wave(1, "mon1")));
+		MonProc mon = FirstMonster(logic);
+		HeroProc hero = logic.m_curHero.GetComponent<HeroProc>();
+		_AgentSkill sword = hero.m_unitInfo.arrSkills[0];
+		_FuncParam melee = sword.funcs["melee"];
+
+		// At full accuracy the sword always hits for the hero's top attack (ap_max), less the monster's defence.
+		hero.m_curData.fAccuracy = 1f;
+		float hp = mon.get_hp();
+		Assert.True(hero.calc_damage(ref melee, mon, false, sword.growth));
+		float top = hero.m_curData.fApMax * 100f / (100f + mon.m_curData.fDp) * (1f + hero.m_curData.fDamageBase + hero.m_curData.fDamage);
+		Assert.Equal(hp - top, mon.get_hp(), 3);
+		Assert.Empty(m_errors);
+	}
+
+	[Fact]
 	public void A_loop_trigger_of_any_count_fires_once_and_adds_its_passive_skill_once()
 	{
 		// A loop trigger that is always met, with a count of 3, makes skill 1 of the monster a passive; that skill
