@@ -2172,10 +2172,10 @@ public class Agent : KgUnit
 		float defense = 0f;
 		// Which key is present in func.param picks the formula. "map" and "amap" roll magic attack
 		// against the target's fMdp. "ap_p", "aap" and the default roll physical attack against
-		// fDp. The immunity flags checked here belong to the attacker, not the target.
+		// fDp. A target immune to that kind of attack takes no damage.
 		if (func.param.ContainsKey("map"))
 		{
-			if (m_immuneMagic)
+			if (monTarget.m_immuneMagic)
 			{
 				return false;
 			}
@@ -2207,7 +2207,7 @@ public class Agent : KgUnit
 		}
 		else if (func.param.ContainsKey("amap"))
 		{
-			if (m_immuneMagic)
+			if (monTarget.m_immuneMagic)
 			{
 				return false;
 			}
@@ -2236,7 +2236,7 @@ public class Agent : KgUnit
 		}
 		else if (func.param.ContainsKey("ap_p"))
 		{
-			if (m_immunePhysic)
+			if (monTarget.m_immunePhysic)
 			{
 				return false;
 			}
@@ -2279,7 +2279,7 @@ public class Agent : KgUnit
 		}
 		else if (func.param.ContainsKey("aap"))
 		{
-			if (m_immunePhysic)
+			if (monTarget.m_immunePhysic)
 			{
 				return false;
 			}
@@ -2308,7 +2308,7 @@ public class Agent : KgUnit
 		}
 		else
 		{
-			if (m_immunePhysic)
+			if (monTarget.m_immunePhysic)
 			{
 				return false;
 			}

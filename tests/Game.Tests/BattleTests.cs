@@ -306,7 +306,7 @@ public class BattleTests : IDisposable
 	}
 
 	[Fact]
-	public void A_hit_rolls_up_from_the_attack_raised_by_accuracy()
+	public void A_hit_rolls_up_from_the_attack_raised_by_accuracy_and_an_immune_target_takes_none_of_its_kind()
 	{
 		KgGameLogic logic = BattleWorld.Start(BattleWorld.Level(10, 300, BattleWorld.Wave(1, "mon1")));
 		MonProc mon = FirstMonster(logic);
@@ -320,6 +320,17 @@ public class BattleTests : IDisposable
 		Assert.True(hero.calc_damage(ref melee, mon, false, sword.growth));
 		float top = hero.m_curData.fApMax * 100f / (100f + mon.m_curData.fDp) * (1f + hero.m_curData.fDamageBase + hero.m_curData.fDamage);
 		Assert.Equal(hp - top, mon.get_hp(), 3);
+
+		// Immune to magic, the monster takes no magic hit but deals its own; immune to blows, no sword hit.
+		_FuncParam magic = new _FuncParam { param = new Dictionary<string, string[]> { { "map", new[] { "10" } }, { "map_max", new[] { "10" } } } };
+		mon.m_immuneMagic = true;
+		hp = mon.get_hp();
+		Assert.False(hero.calc_damage(ref magic, mon, false, null));
+		Assert.True(mon.calc_damage(ref magic, hero, false, null));
+		Assert.True(hero.get_hp() < hero.get_max_hp());
+		mon.m_immunePhysic = true;
+		Assert.False(hero.calc_damage(ref melee, mon, false, sword.growth));
+		Assert.Equal(hp, mon.get_hp());
 		Assert.Empty(m_errors);
 	}
 
