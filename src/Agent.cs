@@ -2146,7 +2146,7 @@ public class Agent : KgUnit
 				for (int i = 0; i < targetParam.curTarget.Count; i++)
 				{
 					Agent monTarget = targetParam.curTarget[i];
-					calc_damage(ref func, monTarget, targetParam.isMove, skill.growth, 1f, skill.isCritical, weaponType);
+					calc_damage(ref func, monTarget, targetParam.isMove, skill.growth, _rate, skill.isCritical, weaponType);
 				}
 			}
 		}
