@@ -926,8 +926,8 @@ public class ScenePlay : MonoBehaviour
         if (m_logic.m_selectedHon.Count == 0)
             return;
 
-        // Refund everything spent on the pending summons. increase_hon_cost does nothing while the
-        // bar is already at 7, so in that case the refund is lost.
+        // Refund everything spent on the pending summons. increase_hon_cost stops the bar at 7, so
+        // any part of the refund past 7 is lost.
         increase_hon_cost(m_curHonCost);
         m_curHonCost = 0;
         m_logic.stop_hon_monster();
@@ -1354,6 +1354,8 @@ public class ScenePlay : MonoBehaviour
         if (m_tweenHonCostInc != null)
             m_tweenHonCostInc.Kill(false);
         m_honCost += _cost;
+        if (m_honCost > 7)
+            m_honCost = 7;
         m_spineHonCost.transform.localPosition = new Vector3(-175 + m_honCost * 39, 0);
         update_hon_cost_ui();
     }

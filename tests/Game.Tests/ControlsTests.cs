@@ -350,7 +350,7 @@ public class ControlsTests : IDisposable
 		g.firstHonIndex = 1;
 		g.secondHonIndex = 0;
 		g.thirdHonIndex = 0;
-		// Four waves of one slow monster: the battle lasts past the 80 seconds this test takes.
+		// Four waves of one slow monster: the battle lasts past the 92 seconds this test takes.
 		_StageWave wave = BattleWorld.Wave(1, "mon20");
 		KgGameLogic logic = BattleWorld.Start(BattleWorld.Level(10, 300, wave, wave, wave, wave));
 		ScenePlay play = logic.m_scenePlay;
@@ -384,6 +384,11 @@ public class ControlsTests : IDisposable
 		EngineHost.PressKey(KeyCode.Escape);
 		Assert.Equal("7", energyAfter(0.05f));
 		Assert.Empty(logic.m_selectedHon);
+		// Left queued while a point fills, the refund stops at 7.
+		play.on_btn_summon_hon(0);
+		Assert.Equal("6", energyAfter(10.5f));
+		EngineHost.PressKey(KeyCode.Escape);
+		Assert.Equal("7", energyAfter(0.05f));
 
 		// Queued again, the path ends show their buttons.
 		play.on_btn_summon_hon(0);
