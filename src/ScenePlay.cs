@@ -1606,7 +1606,7 @@ public class ScenePlay : MonoBehaviour
 
         // The display counts up from the current life by one every 0.1 seconds while the heart
         // pulses. The real life total changes only once the count-up has finished.
-        int nCnt = 1;
+        int nCnt = 0;
         Text txtValue = GameObject.Find("Canvas/Menu_Root/dlgTop/Life_Star/Text_Value").GetComponent<Text>();
         while (true)
         {
