@@ -1378,7 +1378,7 @@ public class KgGameLogic : MonoBehaviour
 
         Vector3[] arrPoints = new Vector3[path.Length];
 
-        int rd = UnityEngine.Random.Range(0, 2);
+        int rd = UnityEngine.Random.Range(0, 3);
         float yOffset = 0.0f;
         if (rd == 0)
             yOffset = 30.0f;
