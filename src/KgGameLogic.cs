@@ -1601,8 +1601,8 @@ public class KgGameLogic : MonoBehaviour
     IEnumerator co_damage_with_poison(BltArrow arrow)
     {
         yield return StartCoroutine(co_wait_for_time());
-        // Ends early if the arrow or its target is missing.
-        if (!arrow || !arrow.m_target || arrow.m_target.is_dead() && !arrow.m_target.m_isUnAttackable)
+        // Ends early if the arrow or its target is missing, dead or unattackable.
+        if (!arrow || !arrow.m_target || arrow.m_target.is_dead() || arrow.m_target.m_isUnAttackable)
         {
             arrow.release(0f);
             yield break;
