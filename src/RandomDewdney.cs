@@ -30,7 +30,7 @@ public class RandomDewdney
     {
         // The product is computed before the cast back to int, so a large start or m can wrap
         // before the modulo.
-        m_start = (int)((m_start * m_m + m_k) % m_p);
+        m_start = (int)(((m_start * m_m + m_k) % m_p + m_p) % m_p);
         return m_start;
     }
 }
