@@ -154,10 +154,14 @@ public class GpgsCloud
         else
 		{
 			Debug.LogWarning("Error saving game: " + status);
+			// A write failure ends the queue as an open failure does, and m_isSuccess stays false.
+			m_listSaveData.Clear();
+			m_work = EWork.eNone;
+			m_working = false;
+			return;
 		}
 
-		// The head is removed after commit whether or not the write succeeded, so m_isSuccess ends
-		// true even if a write in the batch failed.
+		// The head is removed once written; m_isSuccess ends true when the whole queue is written.
 		m_listSaveData.RemoveAt( 0 );
 
 		if( m_listSaveData.Count > 0 )
@@ -246,6 +250,11 @@ public class GpgsCloud
 		else
 		{
 			Debug.LogWarning("Error reading game: " + status);
+			// A read failure ends the queue as an open failure does, and m_isSuccess stays false.
+			m_listLoadData.Clear();
+			m_work = EWork.eNone;
+			m_working = false;
+			return;
 		}
 
 		m_listLoadData.RemoveAt( 0 );

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -271,6 +272,24 @@ public class LobbyTests : IDisposable
 			Assert.Equal(gold, (int)Globals.instance().curGold);
 			Assert.Equal("12", (string)dm.m_userData.m_coupon["infinity_wave"]);
 			Assert.True(option.m_btnCloudLoad.interactable);
+			pm.on_close_one_popup(false);
+
+			// A write or a read that fails once the save is open is no success: the save shows no message.
+			string file = Path.Combine(Application.persistentDataPath, "savedgames", "save_data.bin");
+			Tap(option.m_btnCloudSave);
+			PopupOkCancel.instance().on_btn_ok();
+			File.Delete(file);
+			Directory.CreateDirectory(file);
+			Assert.True(EngineHost.RunUntil(() => !dm.isSaveCloudData, 3f));
+			EngineHost.Step();
+			Assert.False(dm.isCloudSuccess);
+			Assert.Equal("popupOption", pm.curPopup.name);
+			Directory.Delete(file);
+			Tap(option.m_btnCloudLoad);
+			PopupOkCancel.instance().on_btn_ok();
+			File.Delete(file);
+			Assert.True(EngineHost.RunUntil(() => pm.curPopup.name == "failureLoad", 3f));
+			Assert.False(GpgsCloud.instance().m_isSuccess);
 		}
 		Assert.Empty(m_errors);
 	}
