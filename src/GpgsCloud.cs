@@ -270,8 +270,7 @@ public class GpgsCloud
 	}
 
 	/// <summary>
-	/// Any result other than a selected save reopens the picker, so the user can only leave it by
-	/// selecting a save.
+	/// Only a selected save is handed to the callback; a closed picker or an error just ends it.
 	/// </summary>
 	private void ShowSaveSystemUI(ILocalUser user, System.Action<SelectUIStatus, ISavedGameMetadata> callback)
 	{
@@ -289,7 +288,6 @@ public class GpgsCloud
 				{
 					if (status != SelectUIStatus.SavedGameSelected)
 					{
-						ShowSaveSystemUI(user, callback);
 						return;
 					}
 					

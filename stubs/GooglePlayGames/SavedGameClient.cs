@@ -1,11 +1,11 @@
 // Stand-in for the Google Play Games plugin's saved-game API (GooglePlayGames.BasicApi.SavedGame).
 // The cloud service is not rebuilt: each saved game is a file "savedgames/<name>.bin" under
-// Application.persistentDataPath; open, commit and read answer on the next frame (the plugin calls back
-// later on the game thread, never inside the call), the picker at once. Opening a name opens or creates
+// Application.persistentDataPath; open, commit, read and the picker answer on the next frame (the plugin
+// calls back later on the game thread, never inside the call). Opening a name opens or creates
 // the save; CommitUpdate writes its bytes; ReadBinaryData reads them back. The signed-in player is
 // required, and names follow the plugin's rule (1 to 100 of A-Z a-z 0-9 - . _ ~). The save picker
 // selects the first existing save (by name), or a new unnamed save when there is none and creating
-// is allowed.
+// is allowed; the back key pressed while it shows closes it.
 using System;
 using System.IO;
 using System.Text.RegularExpressions;
@@ -167,12 +167,17 @@ namespace GooglePlayGames.BasicApi.SavedGame
 			Debug.Log("Saved game picker: " + uiTitle);
 			string[] files = Directory.Exists(folder()) ? Directory.GetFiles(folder(), "*.bin") : new string[0];
 			Array.Sort(files, StringComparer.Ordinal);
-			if (files.Length > 0)
-				callback(SelectUIStatus.SavedGameSelected, new SavedGameMetadata(Path.GetFileNameWithoutExtension(files[0])));
-			else if (showCreateSaveUI)
-				callback(SelectUIStatus.SavedGameSelected, new SavedGameMetadata(string.Empty));
-			else
-				callback(SelectUIStatus.UserClosedUI, null);
+			answer(delegate
+			{
+				if (Input.GetKeyDown(KeyCode.Escape))
+					callback(SelectUIStatus.UserClosedUI, null);
+				else if (files.Length > 0)
+					callback(SelectUIStatus.SavedGameSelected, new SavedGameMetadata(Path.GetFileNameWithoutExtension(files[0])));
+				else if (showCreateSaveUI)
+					callback(SelectUIStatus.SavedGameSelected, new SavedGameMetadata(string.Empty));
+				else
+					callback(SelectUIStatus.UserClosedUI, null);
+			});
 		}
 	}
 }

@@ -290,6 +290,16 @@ public class LobbyTests : IDisposable
 			File.Delete(file);
 			Assert.True(EngineHost.RunUntil(() => pm.curPopup.name == "failureLoad", 3f));
 			Assert.False(GpgsCloud.instance().m_isSuccess);
+
+			// The save picker closed by the back key stays closed.
+			List<string> log = new List<string>();
+			Action<string> onLog = log.Add;
+			EngineHost.log += onLog;
+			GpgsCloud.instance().showUI();
+			EngineHost.PressKey(KeyCode.Escape);
+			EngineHost.Step(3);
+			EngineHost.log -= onLog;
+			Assert.Single(log, l => l.StartsWith("Saved game picker"));
 		}
 		Assert.Empty(m_errors);
 	}
