@@ -167,16 +167,19 @@ public class iOS_iCloud : MonoBehaviour
 		Debug.Log( "Start to load game!" );
 
 		m_isWorking = true;
-		m_callback = _callback;
 		
 		GK_SavedGame save = GetLoadedSave(_name);
 
 		if(save == null) {
 			Debug.Log( "You don't have any saved game!" );
 			m_isWorking = false;
+			// Answered at once with no data, as a failed load is, and not kept for a later reply.
+			if( _callback != null )
+				_callback( null );
 			return;
 		}
 
+		m_callback = _callback;
 		save.ActionDataLoaded += HandleActionDataLoaded;
 		save.LoadData();
 	}

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Text;
 using UnityEngine;
 using Xunit;
 
@@ -111,5 +112,23 @@ public class SaveDataTests
 
 		Assert.Equal(2, (int)ud.find_item(1, "Food", false).cnt);
 		Assert.DoesNotContain(ud.get_item_list("Food"), f => f.id == 2);
+	}
+
+	[Fact]
+	public void ICloud_load_of_a_save_not_fetched_answers_with_no_data_and_no_later_key_reply_reaches_it()
+	{
+		GameObject obj = new GameObject("iCloud");
+		iOS_iCloud cloud = obj.AddComponent<iOS_iCloud>();
+		EngineHost.Step();
+		cloud.save_data("other_key", Encoding.UTF8.GetBytes("other"));
+		List<string> got = new List<string>();
+
+		cloud.Load("never_fetched", d => got.Add(null == d ? "none" : Encoding.UTF8.GetString(d)));
+		iCloudManager.Instance.RequestDataForKey("other_key");
+
+		Assert.Equal(new[] { "none" }, got);
+		Assert.False(cloud.m_isWorking);
+		Object.Destroy(obj);
+		EngineHost.Step();
 	}
 }
