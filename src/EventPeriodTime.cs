@@ -148,9 +148,8 @@ public class EventPeriodTime : MonoBehaviour
 
         m_set = false;
 
-        // This path stores local time in the current culture's default format, while co_save
-        // stores server time as "yyyy-MM-dd HH:mm:ss".
-        DataManager.instance().m_userData.m_seure[m_name] = System.DateTime.Now.ToString();
+        // Stored as UTC in the form co_save uses, since co_init reads it against server or UTC time.
+        DataManager.instance().m_userData.m_seure[m_name] = System.DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss");
         DataManager.instance().save_etc_data3(true);
         m_leftTime = m_period;
 

@@ -394,6 +394,22 @@ public class LobbyTests : IDisposable
 		lobby = Lobby();
 		Assert.InRange(lobby.m_freeChestTime.get_left_time(), 590f, 600f);
 		Assert.False(lobby.m_btnFreeChest.interactable);
+
+		// A start saved by save_time reads back the same on a device east of UTC.
+		string tz = Environment.GetEnvironmentVariable("TZ");
+		Environment.SetEnvironmentVariable("TZ", "Asia/Seoul");
+		TimeZoneInfo.ClearCachedData();
+		try
+		{
+			dm.m_userData.m_seure.Remove("FreeBox");
+			Assert.True(Lobby().m_freeChestTime.save_time());
+			Assert.InRange(Lobby().m_freeChestTime.get_left_time(), 590f, 600f);
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("TZ", tz);
+			TimeZoneInfo.ClearCachedData();
+		}
 		Assert.Empty(m_errors);
 	}
 
