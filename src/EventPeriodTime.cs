@@ -96,9 +96,11 @@ public class EventPeriodTime : MonoBehaviour
         }
 
         System.DateTime curTime = System.DateTime.UtcNow;
-        // If parsing fails, TryParse sets curTime to DateTime.MinValue, not to the UtcNow it was
-        // given.
-        System.DateTime.TryParse(serverTime, out curTime);
+        // A reply that is not a date is replaced by the device UTC clock, as a network error is.
+        if (!System.DateTime.TryParse(serverTime, out curTime))
+        {
+            curTime = System.DateTime.UtcNow;
+        }
 
         System.DateTime savedTime = curTime;
 
@@ -192,7 +194,10 @@ public class EventPeriodTime : MonoBehaviour
         }
 
         System.DateTime curTime = System.DateTime.UtcNow;
-        System.DateTime.TryParse(serverTime, out curTime);
+        if (!System.DateTime.TryParse(serverTime, out curTime))
+        {
+            curTime = System.DateTime.UtcNow;
+        }
 
         m_set = false;
 
