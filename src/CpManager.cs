@@ -396,8 +396,9 @@ public class CpManager : StaticObject
         WWW www = new WWW(url);
         yield return www;
 
-        // An empty download leaves m_loadedCount short, so isCrossOn stays false for this run.
-        if (www.size == 0)  // ## download fail
+        // An empty or failed download (an error page too) leaves m_loadedCount short, so isCrossOn
+        // stays false for this run.
+        if (www.size == 0 || !string.IsNullOrEmpty(www.error))  // ## download fail
             yield break;
 
         {

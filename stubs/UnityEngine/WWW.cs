@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.WWW (Unity engine, obsolete legacy web class): a real HTTP GET (see Http), yielded on
-// until it is done; size (an obsolete member) is the byte count.
+// until it is done; size (an obsolete member) is the byte count; error tells a failed request or an HTTP error
+// status.
 using System;
 
 namespace UnityEngine
@@ -18,6 +19,8 @@ namespace UnityEngine
 
 		[Obsolete("Use bytes.Length")]
 		public int size { get { return bytes.Length; } }
+
+		public string error { get { return m_http.m_done ? m_http.m_error : null; } }
 
 		public void Dispose() { }
 	}
