@@ -399,7 +399,10 @@ public class CpManager : StaticObject
         // An empty or failed download (an error page too) leaves m_loadedCount short, so isCrossOn
         // stays false for this run.
         if (www.size == 0 || !string.IsNullOrEmpty(www.error))  // ## download fail
+        {
+            www.Dispose();
             yield break;
+        }
 
         {
             byte[] bytes = www.bytes;
