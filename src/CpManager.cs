@@ -102,6 +102,7 @@ public class CpManager : StaticObject
         // arrives.
         isCrossPush = false;
         isCrossOn = false;
+        m_listFile.Clear();
 
         setCrossCDNEnable(true);
 
