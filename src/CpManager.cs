@@ -135,6 +135,7 @@ public class CpManager : StaticObject
             // Only the CDN-format parser is used here; setCrossJson is not called from this path.
             setCrossCDNJson(request.downloadHandler.text);
         }
+        request.Dispose();
     }
 
     private void setCrossJson(string str_json)

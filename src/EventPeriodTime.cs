@@ -94,6 +94,7 @@ public class EventPeriodTime : MonoBehaviour
         {
             serverTime = request.downloadHandler.text;
         }
+        request.Dispose();
 
         System.DateTime curTime = System.DateTime.UtcNow;
         // A reply that is not a date is replaced by the device UTC clock, as a network error is.
@@ -192,6 +193,7 @@ public class EventPeriodTime : MonoBehaviour
         {
             serverTime = request.downloadHandler.text;
         }
+        request.Dispose();
 
         System.DateTime curTime = System.DateTime.UtcNow;
         if (!System.DateTime.TryParse(serverTime, out curTime))

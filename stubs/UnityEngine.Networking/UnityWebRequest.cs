@@ -13,7 +13,7 @@ namespace UnityEngine.Networking
 
 	public class UnityWebRequestAsyncOperation : AsyncOperation { }
 
-	public class UnityWebRequest
+	public class UnityWebRequest : IDisposable
 	{
 		Http m_http;
 		UnityWebRequestAsyncOperation m_op;
@@ -54,5 +54,11 @@ namespace UnityEngine.Networking
 
 		public string error { get { return isDone ? m_http.m_error : null; } }
 
+		/// <summary>Lets go of the reply: neither the request nor its download handler holds it after.</summary>
+		public void Dispose()
+		{
+			m_http = null;
+			if (downloadHandler != null) downloadHandler.m_http = null;
+		}
 	}
 }
