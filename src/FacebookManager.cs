@@ -95,10 +95,9 @@ public class FacebookManager : StaticObject
         Dictionary<string, object> tParam = new Dictionary<string, object>();
         tParam["purchased_item"] = storeItem;
 
-        // tParam is built but not passed, so only the event name and the amount are sent.
         FB.LogAppEvent(
 		    "spent_gems",
-		    (float)numGold);
+		    (float)numGold, tParam);
 	}
 	
 	public void ReportSpentGolds( string storeItem, int numGold )
@@ -113,7 +112,7 @@ public class FacebookManager : StaticObject
 
         FB.LogAppEvent(
 			"spent_golds",
-		    (float)numGold);
+		    (float)numGold, tParam);
 	}
 
 	//아이템 리포트
