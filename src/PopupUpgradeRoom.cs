@@ -211,9 +211,11 @@ public class PopupUpgradeRoom : PopupBase {
                 }
             }
 
-            // From here on, canUpgrade only decides whether the effect animation plays and is
-            // passed to update_ui as the effect flag.
+            // Without the item nothing is charged or granted.
             canUpgrade = itemCheck;
+            if (!canUpgrade) {
+                return;
+            }
 
             if (needInfo.cash > 0) {
                 int prevGems = Globals.instance().curGems;
@@ -228,9 +230,11 @@ public class PopupUpgradeRoom : PopupBase {
                 Helper.tween_number(m_textGold, prevGold, Globals.instance().curGold);
             }
         } else {
-            // The star check result is kept in canUpgrade. The star deduction just below still
-            // runs on the next lines.
+            // Too few stars: nothing is charged or granted.
             canUpgrade = needInfo.gateStone <= Globals.instance().curStar;
+            if (!canUpgrade) {
+                return;
+            }
 
             // The previous value is captured before the change so the counter can animate from old
             // to new.
@@ -309,6 +313,9 @@ public class PopupUpgradeRoom : PopupBase {
             }
 
             canUpgrade = itemCheck;
+            if (!canUpgrade) {
+                return;
+            }
 
             if (needInfo.cash > 0) {
                 int prevGems = Globals.instance().curGems;
@@ -324,6 +331,9 @@ public class PopupUpgradeRoom : PopupBase {
             }
         } else {
             canUpgrade = needInfo.gateStone <= Globals.instance().curStar;
+            if (!canUpgrade) {
+                return;
+            }
 
             int prevStar = Globals.instance().curStar;
             Globals.instance().curStar -= needInfo.gateStone;

@@ -262,9 +262,19 @@ public class RoomsTests : IDisposable
 		Assert.Equal("1/3", barrack.m_upgradeSkills[0].m_txtLevel.text);
 		Assert.Equal("1000", room.m_towerSkillGold.text);
 		Assert.False(room.m_towerUpgrade.interactable);	// level 2 needs material 2
+		room.on_btn_tower_upgrade();					// pressed anyway: nothing is charged or granted
+		Assert.Equal(1, Level(0, "Barrack"));
+		Assert.Equal(1500, (int)Globals.instance().curGold);
 
 		// Skill 1 through its own button: 800 gold and a star; the next level's 1600 gold is short.
+		// With the stars gone since the panel showed, the button refuses.
 		Tap(barrack.m_upgradeSkills[1].GetComponent<Button>());
+		Globals.instance().curStar = 0;
+		room.on_btn_tower_upgrade();
+		Assert.Equal(0, Level(1, "Barrack"));
+		Assert.Equal(0, (int)Globals.instance().curStar);
+		Assert.Equal(1500, (int)Globals.instance().curGold);
+		Globals.instance().curStar = 10;
 		Tap(room.m_towerUpgrade);
 		Tap(room.m_towerUpgrade);
 		Assert.Equal("moreGold", AskedFor());
@@ -274,7 +284,15 @@ public class RoomsTests : IDisposable
 		Tap(room.m_unitBody.transform.parent.Find("Tabs/Unit").GetComponent<Toggle>());
 		Assert.True(room.m_unitBody.activeSelf);
 		Assert.False(room.m_unitUpgrade.interactable);	// Hon skill 0 shown: no material 1 left
+		Tap(room.m_upgradeUnits[1].m_upgradeSkills[0].GetComponent<Button>());
+		room.on_btn_unit_upgrade();						// Meteor skill 0: no material 1
+		Assert.Equal(0, Level(0, "Meteor"));
 		Tap(room.m_upgradeUnits[1].m_upgradeSkills[2].GetComponent<Button>());
+		Globals.instance().curStar = 2;
+		room.on_btn_unit_upgrade();						// a star short
+		Assert.Equal(2, Level(2, "Meteor"));
+		Assert.Equal(100, (int)Globals.instance().curGems);
+		Globals.instance().curStar = 9;
 		Tap(room.m_unitUpgrade);
 
 		DataManager.instance().load_data();
