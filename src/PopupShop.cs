@@ -177,6 +177,8 @@ public class PopupShop : PopupBase {
     void OnDisable()
     {
         m_checkGetItem = false;
+        // Closing stops co_show_ads_free_bomb; the timer gives the button back.
+        m_isOpenFreeBomb = false;
     }
 
     /// <summary>

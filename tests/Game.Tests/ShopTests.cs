@@ -252,5 +252,18 @@ public class ShopTests : IDisposable
 		DataManager.instance().load_data();
 		Assert.Equal(had + 1, Count(7, "InGame"));
 		Assert.True(DataManager.instance().m_userData.m_seure.ContainsKey("FreeBomb"));
+
+		// The store closed while the message is up: the button still comes back with its timer.
+		DataManager.instance().m_userData.m_seure.Remove("FreeBomb");
+		SceneLobby.instance().update_ui();
+		Assert.True(EngineHost.RunUntil(() => shop.m_btnFreeBomb.interactable, 5f));
+		shop.on_btn_free_bomb();
+		Assert.True(EngineHost.RunUntil(() => timer.m_saved, 5f));
+		shop.on_btn_close_store();
+		PopupOkCancel.instance().on_btn_ok();
+		DataManager.instance().m_userData.m_seure.Remove("FreeBomb");
+		SceneLobby.instance().update_ui();
+		PopupShop.on_btn_s_go_shop_gems();
+		Assert.True(EngineHost.RunUntil(() => shop.m_btnFreeBomb.interactable, 5f));
 	}
 }
