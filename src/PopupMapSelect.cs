@@ -1340,6 +1340,7 @@ public class PopupMapSelect : PopupBase
 			lock_mercenary( m_mercenarySlot, true );
 			return;
 		}
+		m_mercenarySlot.GetComponent<Button>().interactable = true;
 
 		UnitUserData user = DataManager.instance().get_unit_user_data(mercenaryIndex, "Mercenary");
 		if ( null == user )

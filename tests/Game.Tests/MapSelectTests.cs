@@ -211,7 +211,11 @@ public class MapSelectTests : IDisposable
 	public void Team_slots_take_owned_units_once_and_are_saved()
 	{
 		Globals g = Globals.instance();
+		_StageLevel noSummon = Level();
+		noSummon.disableSummon = true;
+		Assert.False(Interactable(Open(2, noSummon).m_mercenarySlot));
 		PopupMapSelect popup = Open(1, Level());
+		Assert.True(Interactable(popup.m_mercenarySlot));
 
 		popup.on_btn_show_change_hero();
 		popup.on_btn_select_slot(1);
