@@ -64,7 +64,10 @@ public class PopupDailyReward : PopupBase
 		}
 
 		m_curTime = System.DateTime.UtcNow;
-		System.DateTime.TryParse(serverTime, out m_curTime);
+		if (!System.DateTime.TryParse(serverTime, out m_curTime))
+		{
+			m_curTime = System.DateTime.UtcNow;
+		}
 
 		m_curTimeS = int.Parse(m_curTime.ToString("yyyyMMdd"));
 		var nextTime = m_curTime.AddDays(1);
