@@ -927,7 +927,7 @@ public class PopupInfinity : PopupBase
         if (exp != null)
         {
             exp.gameObject.SetActive(true);
-            exp.value = user_data.gLv / 10;
+            exp.value = user_data.gLv / 10f;
         }
     }
 
@@ -1286,7 +1286,7 @@ public class PopupInfinity : PopupBase
         if (exp != null)
         {
             exp.gameObject.SetActive(true);
-            exp.value = user_data.gLv / 10;
+            exp.value = user_data.gLv / 10f;
         }
     }
 
@@ -1389,7 +1389,7 @@ public class PopupInfinity : PopupBase
                 if (exp != null)
                 {
                     exp.gameObject.SetActive(true);
-                    exp.value = user_data.gLv / 10;
+                    exp.value = user_data.gLv / 10f;
                 }
             }
         }

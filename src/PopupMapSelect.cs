@@ -1377,8 +1377,8 @@ public class PopupMapSelect : PopupBase
 		if ( null != exp )
 		{
 			exp.gameObject.SetActive(true);
-			// Integer division makes the bar 0 for levels 1 to 9 and 1 or more from level 10.
-			exp.value = (int)user.gLv / 10;
+			// The bar fills by level, full at level 10.
+			exp.value = (int)user.gLv / 10f;
 		}
 	}
 
@@ -1740,7 +1740,7 @@ public class PopupMapSelect : PopupBase
 		if ( null != exp )
 		{
 			exp.gameObject.SetActive(true);
-			exp.value = (int)user.gLv / 10;
+			exp.value = (int)user.gLv / 10f;
 		}
     }
 
@@ -1847,7 +1847,7 @@ public class PopupMapSelect : PopupBase
 				if ( null != exp )
 				{
 					exp.gameObject.SetActive(true);
-					exp.value = user.gLv / 10;
+					exp.value = user.gLv / 10f;
 				}
 			}
 		}
