@@ -603,7 +603,7 @@ public class PopupHeroRoom : PopupBase
     {
         // The motion list leaves out idle, death and revive. The chosen motion plays once, then
         // idle is queued to loop.
-        int iMotionIndex = Random.Range(0, m_listHeroMotion.Count - 1);
+        int iMotionIndex = Random.Range(0, m_listHeroMotion.Count);
         m_avatar.AnimationState.SetAnimation(0, m_listHeroMotion[iMotionIndex], false);
         m_avatar.AnimationState.AddAnimation(0, "idle", true, 0);
     }
@@ -720,7 +720,7 @@ public class PopupHeroRoom : PopupBase
 
     public void on_btn_hon_clicked()
     {
-        int iMotionIndex = Random.Range(0, m_listHonMotion.Count - 1);
+        int iMotionIndex = Random.Range(0, m_listHonMotion.Count);
         m_spineHon.AnimationState.SetAnimation(0, m_listHonMotion[iMotionIndex], false);
         m_spineHon.AnimationState.AddAnimation(0, "idle", true, 0);
     }
@@ -797,7 +797,7 @@ public class PopupHeroRoom : PopupBase
 
     public void on_btn_mercenary_clicked()
     {
-        int iMotionIndex = Random.Range(0, m_listMercenaryMotion.Count - 1);
+        int iMotionIndex = Random.Range(0, m_listMercenaryMotion.Count);
         m_mercenaryAvatar.AnimationState.SetAnimation(0, m_listMercenaryMotion[iMotionIndex], false);
         m_mercenaryAvatar.AnimationState.AddAnimation(0, "idle", true, 0);
     }
@@ -1661,9 +1661,9 @@ public class PopupHeroRoom : PopupBase
         {
             iStatLevel = (int)udHon.gLv;
 
-            if (iStatLevel >= us.fMap.Length)
+            if (iStatLevel >= us.fAp.Length)
             {
-                iStatLevel = us.fMap.Length - 1;
+                iStatLevel = us.fAp.Length - 1;
             }
 
             int iAttack = (int)us.fAp[iStatLevel];
@@ -1950,9 +1950,9 @@ public class PopupHeroRoom : PopupBase
         {
             iStatIndex = iStatLevel;
 
-            if (iStatIndex >= us.fMap.Length)
+            if (iStatIndex >= us.fAp.Length)
             {
-                iStatIndex = us.fMap.Length - 1;
+                iStatIndex = us.fAp.Length - 1;
             }
 
             int iAttack = (int)us.fAp[iStatIndex];
