@@ -1113,6 +1113,10 @@ public class PopupHeroRoom : PopupBase
                 m_bow.SetActive(false);
             }
         }        
+        else
+        {
+            m_bow.SetActive(false);
+        }
 
         iStatLevel = (int)udHero.gLv;
 

@@ -1229,6 +1229,10 @@ public class PopupShop : PopupBase {
                 m_bow.SetActive(false);
             }
         }
+        else
+        {
+            m_bow.SetActive(false);
+        }
         // 방어력
         index = 0;
         if (index >= stat.fDp.Length)
