@@ -779,7 +779,8 @@ public class PopupShop : PopupBase {
                     TextMeshProUGUI tmpValue = bonus.Find("TMP_Value").GetComponent<TextMeshProUGUI>();
                     tmpValue.text = string.Format(LocalTextLoader.instance().get_string("ui_bonus_1"), _item.fValue2);
                     RawImage eff = bonus.Find("Raw_Eff").GetComponent<RawImage>();
-                    // A new endless fade loop is started on every refresh of a bonus row.
+                    // The row is reused on every refresh: its fade loop is started afresh.
+                    eff.DOKill();
                     eff.DOFade(0f, 0.375f).SetLoops(-1, LoopType.Yoyo);
                 }
                 else {
@@ -899,6 +900,7 @@ public class PopupShop : PopupBase {
                     TextMeshProUGUI tmpValue = bonus.Find("TMP_Value").GetComponent<TextMeshProUGUI>();
                     tmpValue.text = string.Format(LocalTextLoader.instance().get_string("ui_bonus_1"), _item.fValue2);
                     RawImage eff = bonus.Find("Raw_Eff").GetComponent<RawImage>();
+                    eff.DOKill();
                     eff.DOFade(0f, 0.375f).SetLoops(-1, LoopType.Yoyo);
                 }
                 else {
