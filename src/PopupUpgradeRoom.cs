@@ -561,6 +561,7 @@ public class PopupUpgradeRoom : PopupBase {
         } else {
             m_towerCash.SetActive(false);
             m_towerGold.SetActive(false);
+            m_towerUpgradeLimit.SetActive(false);
 
             // At maximum level the last entry's value is shown alone, with no current/next pair.
             _UpgradeLevel needInfo = m_selectedSkill.m_upgradeSkill.levels[m_selectedSkill.m_upgradeSkill.levels.Count - 1];
@@ -723,6 +724,7 @@ public class PopupUpgradeRoom : PopupBase {
         } else {
             m_unitCash.SetActive(false);
             m_unitGold.SetActive(false);
+            m_unitUpgradeLimit.SetActive(false);
 
             _UpgradeLevel needInfo = m_selectedSkill.m_upgradeSkill.levels[m_selectedSkill.m_upgradeSkill.levels.Count - 1];
             if (needInfo.value != string.Empty) {
