@@ -153,11 +153,15 @@ public class PopupMapSelect : PopupBase
 
 	/// <summary>
 	/// Waits half a second so the popup is on screen before a tutorial pointer is placed on a slot
-	/// position.
+	/// position, and until co_start shows the dialog, so the stage flags read are this stage's.
 	/// </summary>
 	IEnumerator co_enable()
 	{
 		yield return new WaitForSeconds(0.5f);
+		while ( false == m_objMainDlg.activeSelf )
+		{
+			yield return null;
+		}
 
 		// Tutorial flags use 1 for pending and 2 for done. Setting 2 before pointing makes each
 		// hint appear only once. At most one hint appears per opening, and the mercenary hint wins
