@@ -62,6 +62,7 @@ public class PopupDailyReward : PopupBase
 		{
 			serverTime = request.downloadHandler.text;
 		}
+		request.Dispose();
 
 		m_curTime = System.DateTime.UtcNow;
 		if (!System.DateTime.TryParse(serverTime, out m_curTime))

@@ -93,6 +93,7 @@ public class PopupGDPR1 : PopupBase
 					isEU = true;
 				}
 			}
+			request.Dispose();
 		}
 		else
 		{

@@ -261,6 +261,7 @@ public class SceneLobby : MonoBehaviour
         {
             serverTime = request.downloadHandler.text;
         }
+        request.Dispose();
 
         System.DateTime curTime = System.DateTime.UtcNow;
         if (!System.DateTime.TryParse(serverTime, out curTime))
